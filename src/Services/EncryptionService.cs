@@ -52,7 +52,7 @@ public sealed class EncryptionService : IEncryptionService
         return System.Text.Encoding.UTF8.GetString(plainBuf);
     }
 
-    public (string hash, string salt) HashPassword(string password)
+    public (string Hash, string Salt) HashPassword(string password)
     {
         // A random 16-byte salt per call, so equal passwords hash differently. The returned salt
         // must be stored with the hash for VerifyPassword.

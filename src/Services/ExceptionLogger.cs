@@ -1,3 +1,5 @@
+using System.IO;
+
 using Talromex.Repositories;
 
 namespace Talromex.Services;

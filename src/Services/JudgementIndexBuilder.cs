@@ -1,3 +1,4 @@
+using System.IO;
 using Talromex.Utilities;
 using Microsoft.Data.Sqlite;
 

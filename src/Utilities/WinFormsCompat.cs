@@ -12,10 +12,12 @@ public static class WinFormsCompat
 
     /// <summary>
     /// The cue banner message needs a window handle, so without one it is sent on HandleCreated. A
-    /// wParam of 1 keeps the text visible while the box has focus.
+    /// wParam of 1 keeps the text visible while the box has focus. Off Windows there is no user32,
+    /// so the box gets no placeholder.
     /// </summary>
     public static void SetPlaceholder(this TextBox textBox, string text, bool showWhenFocused = true)
     {
+        if (Environment.OSVersion.Platform != PlatformID.Win32NT) return;
         if (textBox.IsHandleCreated)
             SendMessage(textBox.Handle, EM_SETCUEBANNER, showWhenFocused ? (IntPtr)1 : (IntPtr)0, text);
         else

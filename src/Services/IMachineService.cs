@@ -1,0 +1,7 @@
+namespace Talromex.Services
+{
+    public interface IMachineService
+    {
+        string GetMachineId();
+    }
+}
