@@ -65,6 +65,10 @@ public static class Program
         services.AddTransient<RecentJudgmentsForm>();
         services.AddTransient<TasksForm>();
         services.AddTransient<FeesBillingForm>();
+        services.AddTransient<AddCaseForm>();
+        services.AddTransient<MyCasesForm>();
+        services.AddTransient<CaseDiaryForm>();
+        services.AddTransient<ClientsForm>();
 
         return services.BuildServiceProvider();
     }

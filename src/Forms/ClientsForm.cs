@@ -771,7 +771,7 @@ namespace Talromex.Forms
                 Font = new Font("Segoe UI", 11F),
                 BackColor = AppConstants.White,
             };
-            WinFormsCompat.SetPlaceholder(this.txtSearch, "Search clients…", darkForeground: true);
+            WinFormsCompat.SetPlaceholder(this.txtSearch, "Search clients…", showWhenFocused: true);
             this.txtSearch.TextChanged += this.Filter_Changed;
             var inputHost = new Panel { Dock = DockStyle.Fill, Padding = new Padding(0, 6, 8, 0), BackColor = AppConstants.White };
             inputHost.Controls.Add(this.txtSearch);

@@ -266,11 +266,12 @@ public class MyCasesForm : BaseForm
         try
         {
             using var form = new AddCaseForm(_logger, _caseStore, _clientStore);
-            if (form.ShowDialog(this) == DialogResult.OK)
-            {
-                RefreshCases();
-                lblStatus.Text = "New case added.";
-            }
+            // In add mode the dialog stays open for the next entry and ends with Cancel, so the
+            // list is refreshed whatever it returns.
+            var before = _caseStore.GetAll().Count;
+            form.ShowDialog(this);
+            RefreshCases();
+            if (_caseStore.GetAll().Count > before) lblStatus.Text = "New case added.";
         }
         catch (Exception ex)
         {

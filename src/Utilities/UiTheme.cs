@@ -110,4 +110,63 @@ public static class UiTheme
         label.Text = required ? text + " *" : text;
         return label;
     }
+
+    /// <summary>
+    /// The small edit dialogs: a fixed dialog of the given size with a header, a grid of labelled
+    /// fields that AddField fills, and Save and Cancel at the bottom right. Cancel closes with
+    /// DialogResult.Cancel; Save is the caller's to wire.
+    /// </summary>
+    public static TableLayoutPanel BuildDialog(Form form, string title, Size clientSize, Button save)
+    {
+        ApplyFormStyle(form);
+        form.Text = title + "  -  TALROMEX";
+        form.StartPosition = FormStartPosition.CenterParent;
+        form.FormBorderStyle = FormBorderStyle.FixedDialog;
+        form.MaximizeBox = false;
+        form.MinimizeBox = false;
+        form.ClientSize = clientSize;
+
+        var grid = new TableLayoutPanel
+        {
+            Dock = DockStyle.Fill,
+            ColumnCount = 2,
+            Padding = new Padding(16, 12, 16, 8),
+            BackColor = AppConstants.LightPanel,
+            AutoScroll = true,
+        };
+        grid.ColumnStyles.Add(new ColumnStyle(SizeType.Absolute, 130f));
+        grid.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 100f));
+
+        var cancel = CreateSecondaryButton("Cancel", 100);
+        cancel.DialogResult = DialogResult.Cancel;
+        var buttons = new FlowLayoutPanel
+        {
+            Dock = DockStyle.Bottom,
+            Height = 54,
+            FlowDirection = FlowDirection.RightToLeft,
+            Padding = new Padding(0, 8, 16, 8),
+            BackColor = AppConstants.LightPanel,
+        };
+        buttons.Controls.Add(cancel);
+        buttons.Controls.Add(save);
+
+        form.Controls.Add(grid);
+        form.Controls.Add(buttons);
+        form.Controls.Add(CreateHeaderPanel(title, 52));
+        form.AcceptButton = save;
+        form.CancelButton = cancel;
+        return grid;
+    }
+
+    /// <summary>Adds a row of label and input to a dialog grid; the input fills its cell.</summary>
+    public static void AddField(TableLayoutPanel grid, string label, Control input, bool required = false, float height = 36f)
+    {
+        grid.RowStyles.Add(new RowStyle(SizeType.Absolute, height));
+        var caption = CreateFieldLabel(label, required);
+        caption.Margin = new Padding(0, 8, 0, 0);
+        input.Dock = DockStyle.Fill;
+        input.Font = new Font("Segoe UI", 10f);
+        grid.Controls.Add(caption, 0, grid.RowStyles.Count - 1);
+        grid.Controls.Add(input, 1, grid.RowStyles.Count - 1);
+    }
 }
