@@ -69,6 +69,9 @@ public static class Program
         services.AddTransient<MyCasesForm>();
         services.AddTransient<CaseDiaryForm>();
         services.AddTransient<ClientsForm>();
+        services.AddTransient<DraftsTemplatesForm>();
+        services.AddTransient<NoticesForm>();
+        services.AddTransient<DocumentsForm>();
 
         return services.BuildServiceProvider();
     }

@@ -1324,7 +1324,7 @@ namespace Talromex.Forms
         private void OpenMyCases() => EmbedChild(() => _services.GetRequiredService<MyCasesForm>(), "My Cases");
         private void OpenCaseDiary() => EmbedChild(() => _services.GetRequiredService<CaseDiaryForm>(), "Case Diary");
 
-        private void OpenHearingsCalendar() => EmbedChild(() => _services.GetRequiredService<HearingsCalendarForm>(), "Hearings / Calendar");
+        private void OpenHearingsCalendar() => EmbedChild(() => _services.GetRequiredService<CaseDiaryForm>(), "Hearings / Calendar");
 
         private void OpenClients() => EmbedChild(() => _services.GetRequiredService<ClientsForm>(), "Clients");
 
