@@ -72,6 +72,8 @@ public static class Program
         services.AddTransient<DraftsTemplatesForm>();
         services.AddTransient<NoticesForm>();
         services.AddTransient<DocumentsForm>();
+        services.AddTransient<AdvancedSearchForm>();
+        services.AddTransient<AppUpdateForm>();
 
         return services.BuildServiceProvider();
     }

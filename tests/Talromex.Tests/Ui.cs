@@ -17,7 +17,22 @@ internal static class Ui
     /// Clicks the button and answers every message box that the click shows; returns how many
     /// were shown.
     /// </summary>
-    public static int Click(object form, string button, DialogResult answer = DialogResult.OK)
+    public static int Click(object form, string button, DialogResult answer = DialogResult.OK) =>
+        Answering(answer, () => Control<Button>(form, button).PerformClick());
+
+    /// <summary>Pumps messages until the condition holds, answering message boxes meanwhile.</summary>
+    public static void WaitFor(Func<bool> condition, int seconds = 60) => Answering(DialogResult.OK, () =>
+    {
+        var until = DateTime.UtcNow.AddSeconds(seconds);
+        while (!condition() && DateTime.UtcNow < until)
+        {
+            Application.DoEvents();
+            System.Threading.Thread.Sleep(20);
+        }
+        Assert.True(condition(), "timed out");
+    });
+
+    private static int Answering(DialogResult answer, Action action)
     {
         var shown = 0;
         using var timer = new Timer { Interval = 50 };
@@ -31,7 +46,7 @@ internal static class Ui
             }
         };
         timer.Start();
-        Control<Button>(form, button).PerformClick();
+        action();
         return shown;
     }
 
