@@ -1043,7 +1043,7 @@ public class SearchResultsForm : BaseForm
             if (!string.IsNullOrEmpty(stored)) return stored;
         }
 
-        foreach (string field in new[] { "tbljudgement.judgement_desc", "tbljudgementtext.JudgementText" })
+        foreach (string field in new[] { "tbljudgement.judgement_desc_raw", "tbljudgementtext.JudgementText_raw" })
         {
             string value = hit.Get(field);
             if (!string.IsNullOrEmpty(value) && value.TrimStart().StartsWith("{\\rtf", StringComparison.OrdinalIgnoreCase))
@@ -1263,8 +1263,8 @@ public class SearchResultsForm : BaseForm
             FormatDate(Pick(hit, new[] { "tblcase.case_date_raw", "tblcase.case_date" }))
         }.Where(v => !string.IsNullOrWhiteSpace(v));
 
-        string headNote = Pick(hit, HeadNoteFields);
-        string judgementText = Pick(hit, JudgementTextFields);
+        string headNote = Pick(hit, Stored(HeadNoteFields));
+        string judgementText = Pick(hit, Stored(JudgementTextFields));
 
         var html = new StringBuilder();
         html.Append("<html><body style=\"font-family:'Segoe UI',Arial;font-size:11pt;color:#1f2937;line-height:1.5;\">");
@@ -1334,7 +1334,7 @@ public class SearchResultsForm : BaseForm
             text.AppendLine();
         }
 
-        string headNote = Pick(hit, HeadNoteFields);
+        string headNote = Pick(hit, Stored(HeadNoteFields));
         if (!string.IsNullOrWhiteSpace(headNote))
         {
             text.AppendLine("HEAD NOTE");
@@ -1342,7 +1342,7 @@ public class SearchResultsForm : BaseForm
             text.AppendLine();
         }
 
-        string judgementText = Pick(hit, JudgementTextFields);
+        string judgementText = Pick(hit, Stored(JudgementTextFields));
         if (!string.IsNullOrWhiteSpace(judgementText))
         {
             text.AppendLine("JUDGEMENT");
@@ -1754,8 +1754,8 @@ public class SearchResultsForm : BaseForm
     private static readonly string[] RespondentFields = { "tblcase.respondent_name_raw", "tblcase.respondent_name" };
 
     /// <summary>
-    /// Also the field set for the "Judgement" scope. The viewer shows the first non-blank field in
-    /// this order.
+    /// The fields searched in the "Judgement" scope. The viewer shows the first non-blank of their
+    /// stored values in this order.
     /// </summary>
     private static readonly string[] JudgementTextFields =
     {
@@ -1767,6 +1767,11 @@ public class SearchResultsForm : BaseForm
     };
 
     private static readonly string[] HeadNoteFields = { "tbljudgementtext.HeadNote" };
+
+    /// <summary>
+    /// Searched fields store nothing; the index keeps each value in the field's "_raw" twin.
+    /// </summary>
+    private static IEnumerable<string> Stored(IEnumerable<string> fields) => fields.Select(f => f + "_raw");
 
     private static readonly string[] CourtFields = { "tblcase.court_raw", "tblcase.court" };
 

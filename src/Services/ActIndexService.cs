@@ -14,7 +14,8 @@ namespace Talromex.Services;
 /// </summary>
 public sealed class ActIndexService : IActIndexService, IDisposable
 {
-    private const string ActTitleField = "tblact.act_Title";
+    // The index stores a column's value only in its "_raw" field.
+    private const string ActTitleField = "tblact.act_Title_raw";
 
     private readonly IExceptionLogger _logger;
     private Lucene.Net.Store.Directory? _directory;

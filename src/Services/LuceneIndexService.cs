@@ -111,79 +111,91 @@ namespace Talromex.Services
                             };
                             using (var writer = new IndexWriter(indexDir, config))
                             {
-                                MySqlCommand mySqlCommand = new MySqlCommand(sql, connection);
-                                // Zero means no command timeout. A full read of the joined tables
-                                // can run for a long time.
-                                mySqlCommand.CommandTimeout = 0;
-                                using (MySqlCommand mySql = mySqlCommand)
+                                try
                                 {
-                                    if (since.HasValue)
-                                        mySql.Parameters.AddWithValue("@since", since.Value);
-                                    using (MySqlDataReader fetcher = mySql.ExecuteReader())
+                                    MySqlCommand mySqlCommand = new MySqlCommand(sql, connection);
+                                    // Zero means no command timeout. A full read of the joined tables
+                                    // can run for a long time.
+                                    mySqlCommand.CommandTimeout = 0;
+                                    using (MySqlCommand mySql = mySqlCommand)
                                     {
-                                        // SELECT * over three joined tables returns clashing
-                                        // column names such as judgement_id. The names are
-                                        // qualified by base table so they can match the constant
-                                        // field names.
-                                        var fieldNames = BuildUniqueFieldNames(fetcher);
-                                        var caseIdOrdinal = Array.FindIndex(
-                                            fieldNames,
-                                            n => n.Equals(CaseIdField, StringComparison.OrdinalIgnoreCase));
-                                        var modifiedOrdinal = Array.FindIndex(
-                                            fieldNames,
-                                            n => n.Equals(ModifiedField, StringComparison.OrdinalIgnoreCase));
-
-                                        while (fetcher.Read())
+                                        if (since.HasValue)
+                                            mySql.Parameters.AddWithValue("@since", since.Value);
+                                        using (MySqlDataReader fetcher = mySql.ExecuteReader())
                                         {
-                                            // Cancelling throws before Commit, so the sync state
-                                            // below is not advanced and the next run reads the
-                                            // same rows again.
-                                            cancellationToken.ThrowIfCancellationRequested();
+                                            // SELECT * over three joined tables returns clashing
+                                            // column names such as judgement_id. The names are
+                                            // qualified by base table so they can match the constant
+                                            // field names.
+                                            var fieldNames = BuildUniqueFieldNames(fetcher);
+                                            var caseIdOrdinal = Array.FindIndex(
+                                                fieldNames,
+                                                n => n.Equals(CaseIdField, StringComparison.OrdinalIgnoreCase));
+                                            var modifiedOrdinal = Array.FindIndex(
+                                                fieldNames,
+                                                n => n.Equals(ModifiedField, StringComparison.OrdinalIgnoreCase));
 
-                                            var doc = new Document();
-                                            string caseKey = string.Empty;
-                                            for (int i = 0; i < fetcher.FieldCount; i++)
+                                            while (fetcher.Read())
                                             {
-                                                // A NULL column adds no field. A NULL case id
-                                                // therefore leaves caseKey empty and the row is
-                                                // appended.
-                                                if (fetcher.IsDBNull(i))
-                                                    continue;
+                                                // Cancelling throws before Commit and rolls the
+                                                // writer back, so the sync state below is not
+                                                // advanced and the next run reads the same rows
+                                                // again.
+                                                cancellationToken.ThrowIfCancellationRequested();
 
-                                                var raw = fetcher.GetValue(i);
-                                                var text = BlobText.ToText(raw);
-                                                AddIndexedField(doc, fieldNames[i], text);
+                                                var doc = new Document();
+                                                string caseKey = string.Empty;
+                                                for (int i = 0; i < fetcher.FieldCount; i++)
+                                                {
+                                                    // A NULL column adds no field. A NULL case id
+                                                    // therefore leaves caseKey empty and the row is
+                                                    // appended.
+                                                    if (fetcher.IsDBNull(i))
+                                                        continue;
 
-                                                if (i == caseIdOrdinal)
-                                                    caseKey = text;
+                                                    var raw = fetcher.GetValue(i);
+                                                    var text = BlobText.ToText(raw);
+                                                    AddIndexedField(doc, fieldNames[i], text);
+
+                                                    if (i == caseIdOrdinal)
+                                                        caseKey = text;
+                                                }
+
+                                                if (modifiedOrdinal >= 0 && !fetcher.IsDBNull(modifiedOrdinal))
+                                                {
+                                                    var modified = fetcher.GetDateTime(modifiedOrdinal);
+                                                    if (modified > maxModified)
+                                                        maxModified = modified;
+                                                }
+
+                                                // Rows without a key are appended on every run and can
+                                                // accumulate duplicates. Keyed rows replace the
+                                                // earlier document with the same raw id.
+                                                if (string.IsNullOrEmpty(caseKey))
+                                                    writer.AddDocument(doc);
+                                                else
+                                                    writer.UpdateDocument(new Term(CaseIdKeyField, caseKey), doc);
+
+                                                updated++;
+                                                // The total is unknown while streaming, so 0 is
+                                                // reported until the commit.
+                                                progress?.Report(new IndexProgress(updated, 0,
+                                                    $"Judgement: indexed {updated:N0} record(s)..."));
                                             }
 
-                                            if (modifiedOrdinal >= 0 && !fetcher.IsDBNull(modifiedOrdinal))
-                                            {
-                                                var modified = fetcher.GetDateTime(modifiedOrdinal);
-                                                if (modified > maxModified)
-                                                    maxModified = modified;
-                                            }
-
-                                            // Rows without a key are appended on every run and can
-                                            // accumulate duplicates. Keyed rows replace the
-                                            // earlier document with the same raw id.
-                                            if (string.IsNullOrEmpty(caseKey))
-                                                writer.AddDocument(doc);
-                                            else
-                                                writer.UpdateDocument(new Term(CaseIdKeyField, caseKey), doc);
-
-                                            updated++;
-                                            // The total is unknown while streaming, so 0 is
-                                            // reported until the commit.
-                                            progress?.Report(new IndexProgress(updated, 0,
-                                                $"Judgement: indexed {updated:N0} record(s)..."));
+                                            progress?.Report(new IndexProgress(updated, updated,
+                                                "Committing judgement index..."));
+                                            writer.Commit();
                                         }
-
-                                        progress?.Report(new IndexProgress(updated, updated,
-                                            "Committing judgement index..."));
-                                        writer.Commit();
                                     }
+                                }
+                                catch
+                                {
+                                    // Disposing a writer commits what it holds, so a cancelled
+                                    // or failed update is rolled back and the index stays as it
+                                    // was.
+                                    writer.Rollback();
+                                    throw;
                                 }
                             }
                         }
@@ -296,45 +308,55 @@ namespace Talromex.Services
                         };
                         using (var writer = new IndexWriter(directory, config))
                         {
-                            MySqlCommand mySqlCommand = new MySqlCommand(sql, connection);
-                            mySqlCommand.CommandTimeout = 0;
-                            using (MySqlCommand mySql = mySqlCommand)
-                            using (MySqlDataReader fetcher = mySql.ExecuteReader())
+                            try
                             {
-                                var fieldNames = BuildUniqueFieldNames(fetcher);
-                                int idOrdinal = Array.FindIndex(
-                                    fieldNames,
-                                    n => n.Equals(idField, StringComparison.OrdinalIgnoreCase));
-
-                                while (fetcher.Read())
+                                MySqlCommand mySqlCommand = new MySqlCommand(sql, connection);
+                                mySqlCommand.CommandTimeout = 0;
+                                using (MySqlCommand mySql = mySqlCommand)
+                                using (MySqlDataReader fetcher = mySql.ExecuteReader())
                                 {
-                                    cancellationToken.ThrowIfCancellationRequested();
+                                    var fieldNames = BuildUniqueFieldNames(fetcher);
+                                    int idOrdinal = Array.FindIndex(
+                                        fieldNames,
+                                        n => n.Equals(idField, StringComparison.OrdinalIgnoreCase));
 
-                                    var doc = new Document();
-                                    var idValue = string.Empty;
-                                    for (int i = 0; i < fetcher.FieldCount; i++)
+                                    while (fetcher.Read())
                                     {
-                                        if (fetcher.IsDBNull(i))
-                                            continue;
+                                        cancellationToken.ThrowIfCancellationRequested();
 
-                                        var text = BlobText.ToText(fetcher.GetValue(i));
-                                        AddIndexedField(doc, fieldNames[i], text);
-                                        if (i == idOrdinal)
-                                            idValue = text;
+                                        var doc = new Document();
+                                        var idValue = string.Empty;
+                                        for (int i = 0; i < fetcher.FieldCount; i++)
+                                        {
+                                            if (fetcher.IsDBNull(i))
+                                                continue;
+
+                                            var text = BlobText.ToText(fetcher.GetValue(i));
+                                            AddIndexedField(doc, fieldNames[i], text);
+                                            if (i == idOrdinal)
+                                                idValue = text;
+                                        }
+
+                                        if (string.IsNullOrEmpty(idValue))
+                                            writer.AddDocument(doc);
+                                        else
+                                            writer.UpdateDocument(new Term(idKeyField, idValue), doc);
+
+                                        total++;
+                                        progress?.Report(new IndexProgress(total, 0,
+                                            $"{label}: indexed {total:N0} record(s)..."));
                                     }
 
-                                    if (string.IsNullOrEmpty(idValue))
-                                        writer.AddDocument(doc);
-                                    else
-                                        writer.UpdateDocument(new Term(idKeyField, idValue), doc);
-
-                                    total++;
-                                    progress?.Report(new IndexProgress(total, 0,
-                                        $"{label}: indexed {total:N0} record(s)..."));
+                                    progress?.Report(new IndexProgress(total, total, $"Committing {label} index..."));
+                                    writer.Commit();
                                 }
-
-                                progress?.Report(new IndexProgress(total, total, $"Committing {label} index..."));
-                                writer.Commit();
+                            }
+                            catch
+                            {
+                                // Disposing a writer commits what it holds, so a cancelled or failed
+                                // update is rolled back and the index stays as it was.
+                                writer.Rollback();
+                                throw;
                             }
                         }
                     }

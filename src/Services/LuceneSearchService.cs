@@ -406,7 +406,8 @@ namespace Talromex.Services
             if (!IndexExists)
                 return null;
 
-            const string modifiedField = "tblcase.ModifiedDate";
+            // The index stores a column's value only in its "_raw" field.
+            const string modifiedField = "tblcase.ModifiedDate_raw";
             var wantedFields = new HashSet<string> { modifiedField };
 
             lock (_gate)
