@@ -15,6 +15,8 @@ public static class Program
         using var services = BuildServices();
         services.GetRequiredService<IDatabaseInitializer>().EnsureCreated();
         Application.EnableVisualStyles();
+        // The splash stays the main form: it closes when the form it opened closes.
+        Application.Run(services.GetRequiredService<SplashForm>());
     }
 
     /// <summary>
@@ -58,6 +60,9 @@ public static class Program
         services.AddSingleton<ILuceneIndexService, LuceneIndexService>();
         services.AddSingleton<IJudgementRtfStore, JudgementRtfStore>();
 
+        services.AddTransient<SplashForm>();
+        services.AddTransient<RegistrationForm>();
+        services.AddTransient<DashboardForm>();
         services.AddTransient<FreeTextSearchForm>();
         services.AddTransient<SearchResultsForm>();
         services.AddTransient<CitationSearchForm>();

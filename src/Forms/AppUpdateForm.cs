@@ -56,6 +56,7 @@ namespace Talromex.Forms
             MaximizeBox = false;
             MinimizeBox = false;
             ClientSize = new Size(560, 260);
+            ActiveControl = btnUpdate;
             FormClosing += (_, e) => e.Cancel = _cancellation != null;
         }
 

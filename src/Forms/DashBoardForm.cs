@@ -642,7 +642,10 @@ namespace Talromex.Forms
                 if (isFlow)
                 {
                     int bodyWidth = Math.Max(0, body.ClientSize.Width - body.Padding.Horizontal);
-                    if (bodyWidth > 0 && row.Width != bodyWidth) row.Width = bodyWidth;
+                    // Pinned through the size limits: an auto-sized row shrinks back from a set
+                    // Width, which raised SizeChanged again without end.
+                    if (bodyWidth > 0 && row.MinimumSize.Width != bodyWidth)
+                        row.MinimumSize = row.MaximumSize = new Size(bodyWidth, 0);
                 }
                 // Height 0 in MaximumSize leaves the height unlimited, so the note wraps at the
                 // row's inner width and grows downward.
@@ -1636,6 +1639,8 @@ namespace Talromex.Forms
             item.BackColor = selected ? AppConstants.SidebarSelected : AppConstants.SidebarDark;
             foreach (Control c in item.Controls)
             {
+                // The labels carry the hover colour once hovered, so they take the panel's again.
+                c.BackColor = item.BackColor;
                 c.ForeColor = AppConstants.White;
                 if (c is Label lbl)
                     lbl.Font = new Font(lbl.Font, selected ? FontStyle.Bold : FontStyle.Regular);
@@ -2635,7 +2640,10 @@ namespace Talromex.Forms
                 if (isFlow)
                 {
                     int bodyWidth = Math.Max(0, body.ClientSize.Width - body.Padding.Horizontal);
-                    if (bodyWidth > 0 && row.Width != bodyWidth) row.Width = bodyWidth;
+                    // Pinned through the size limits: an auto-sized row shrinks back from a set
+                    // Width, which raised SizeChanged again without end.
+                    if (bodyWidth > 0 && row.MinimumSize.Width != bodyWidth)
+                        row.MinimumSize = row.MaximumSize = new Size(bodyWidth, 0);
                 }
 
                 // This is the width left for the text beside the icon and the date. For example, a

@@ -53,6 +53,7 @@ namespace Talromex.Forms
             ClientSize = new Size(640, 520);
             AcceptButton = btnClose;
             CancelButton = btnClose;
+            ActiveControl = btnClose;
         }
     }
 }

@@ -52,7 +52,7 @@ namespace Talromex.Forms
             });
             headerPanel.Controls.Add(new Label
             {
-                Text = glyph + "  " + title, Dock = DockStyle.Top, Height = 36, ForeColor = AppConstants.White,
+                Text = glyph + "  " + title, Dock = DockStyle.Top, Height = 36, ForeColor = AppConstants.White, UseMnemonic = false,
                 Font = new Font("Segoe UI", 15f, FontStyle.Bold), Padding = new Padding(18, 8, 0, 0)
             });
 
@@ -100,7 +100,7 @@ namespace Talromex.Forms
 
             grid = new DataGridView
             {
-                Dock = DockStyle.Left, Width = 470, BackgroundColor = AppConstants.ContentBg, BorderStyle = BorderStyle.None,
+                Dock = DockStyle.Left, Width = 400, BackgroundColor = AppConstants.ContentBg, BorderStyle = BorderStyle.None,
                 ReadOnly = true, AllowUserToAddRows = false, AllowUserToDeleteRows = false, AllowUserToResizeRows = false,
                 RowHeadersVisible = false, MultiSelect = false, SelectionMode = DataGridViewSelectionMode.FullRowSelect,
                 AutoSizeColumnsMode = DataGridViewAutoSizeColumnsMode.Fill,
@@ -131,10 +131,10 @@ namespace Talromex.Forms
             {
                 Dock = DockStyle.Top, AutoSize = true, ColumnCount = 4, BackColor = AppConstants.White, Padding = new Padding(12, 10, 12, 6)
             };
-            editorFields.ColumnStyles.Add(new ColumnStyle(SizeType.Absolute, 105F));
-            editorFields.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 55F));
-            editorFields.ColumnStyles.Add(new ColumnStyle(SizeType.Absolute, 105F));
-            editorFields.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 45F));
+            editorFields.ColumnStyles.Add(new ColumnStyle(SizeType.Absolute, 95F));
+            editorFields.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 50F));
+            editorFields.ColumnStyles.Add(new ColumnStyle(SizeType.Absolute, 95F));
+            editorFields.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 50F));
             rtbBody = new RichTextBox
             {
                 Dock = DockStyle.Fill, BorderStyle = BorderStyle.FixedSingle, BackColor = AppConstants.White,

@@ -173,8 +173,10 @@ namespace Talromex.Forms
                 chkRow.Controls.Add(chkCitation);
                 chkRow.Controls.Add(chkActs);
 
-                Controls.Add(actionRow);
+                // Bottom-docked controls added later dock first, so the check boxes are added
+                // first to sit above the buttons.
                 Controls.Add(chkRow);
+                Controls.Add(actionRow);
 
                 // Enter runs the same validation as the Save click, and Esc cancels. Both are set
                 // only when the actions are shown.

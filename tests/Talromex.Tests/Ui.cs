@@ -32,7 +32,7 @@ internal static class Ui
         Assert.True(condition(), "timed out");
     });
 
-    private static int Answering(DialogResult answer, Action action)
+    public static int Answering(DialogResult answer, Action action)
     {
         var shown = 0;
         using var timer = new Timer { Interval = 50 };
