@@ -40,18 +40,8 @@ namespace Talromex.Forms
         {
             _searchService = searchService;
 
-            var headerPanel = new Panel { Dock = DockStyle.Top, Height = 64, BackColor = AppConstants.SidebarDark };
-            headerPanel.Controls.Add(new Label
-            {
-                Text = "Combine parties, court, judge, citation, year and headnote to narrow the judgements.",
-                Dock = DockStyle.Top, Height = 24, ForeColor = AppConstants.SidebarText, Font = new Font("Segoe UI", 8.5F),
-                Padding = new Padding(20, 0, 0, 0)
-            });
-            headerPanel.Controls.Add(new Label
-            {
-                Text = "🔎  Advanced Search", Dock = DockStyle.Top, Height = 36, ForeColor = AppConstants.White,
-                Font = new Font("Segoe UI", 15F, FontStyle.Bold), Padding = new Padding(18, 8, 0, 0)
-            });
+            var headerPanel = UiTheme.CreateScreenHeader("🔎  Advanced Search",
+                "Combine parties, court, judge, citation, year and headnote to narrow the judgements.");
 
             var fields = new TableLayoutPanel { Dock = DockStyle.Top, Height = 264, ColumnCount = 4, BackColor = AppConstants.White };
             fields.ColumnStyles.Add(new ColumnStyle(SizeType.Absolute, 110F));
@@ -102,13 +92,7 @@ namespace Talromex.Forms
             centerPanel.Controls.Add(card);
             centerPanel.Resize += (_, _) => LayoutCenter();
 
-            var statusBar = new Panel { Dock = DockStyle.Bottom, Height = 26, BackColor = AppConstants.SidebarDark };
-            lblStatus = new Label
-            {
-                Dock = DockStyle.Fill, Text = "Ready.", ForeColor = AppConstants.SidebarText, Font = new Font("Segoe UI", 8.5F),
-                TextAlign = ContentAlignment.MiddleLeft, Padding = new Padding(12, 0, 0, 0)
-            };
-            statusBar.Controls.Add(lblStatus);
+            var statusBar = UiTheme.CreateStatusBar(out lblStatus);
 
             Controls.Add(centerPanel);
             Controls.Add(statusBar);

@@ -34,31 +34,11 @@ namespace Talromex.Forms
             _clientStore = clientStore;
             _logger = logger;
 
-            var headerPanel = new Panel { Dock = DockStyle.Top, Height = 64, BackColor = AppConstants.SidebarDark };
-            headerPanel.Controls.Add(new Label
-            {
-                Text = "Documents attached to your clients, in one place.", Dock = DockStyle.Top, Height = 24,
-                ForeColor = AppConstants.SidebarText, Font = new Font("Segoe UI", 8.5f), Padding = new Padding(20, 0, 0, 0)
-            });
-            headerPanel.Controls.Add(new Label
-            {
-                Text = "📁  Documents", Dock = DockStyle.Top, Height = 36, ForeColor = AppConstants.White,
-                Font = new Font("Segoe UI", 15f, FontStyle.Bold), Padding = new Padding(18, 8, 0, 0)
-            });
+            var headerPanel = UiTheme.CreateScreenHeader("📁  Documents", "Documents attached to your clients, in one place.");
 
             var toolbarPanel = new Panel { Dock = DockStyle.Top, Height = 52, BackColor = AppConstants.ContentBg, Padding = new Padding(12, 4, 12, 8) };
-            var searchBox = new Panel { Location = new Point(12, 8), Size = new Size(320, 34), BackColor = AppConstants.White, BorderStyle = BorderStyle.FixedSingle };
-            txtSearch = new TextBox { Dock = DockStyle.Fill, BorderStyle = BorderStyle.None, Font = new Font("Segoe UI", 11f), BackColor = AppConstants.White };
-            txtSearch.SetPlaceholder("Search file, client, type or description…");
+            var searchBox = UiTheme.CreateSearchBox("Search file, client, type or description…", 320, out txtSearch);
             txtSearch.TextChanged += (_, _) => ApplyFilter();
-            var searchTextHost = new Panel { Dock = DockStyle.Fill, Padding = new Padding(0, 6, 8, 0), BackColor = AppConstants.White };
-            searchTextHost.Controls.Add(txtSearch);
-            searchBox.Controls.Add(searchTextHost);
-            searchBox.Controls.Add(new Label
-            {
-                Text = "🔍", Dock = DockStyle.Left, Width = 32, Font = new Font("Segoe UI Emoji", 10f),
-                ForeColor = AppConstants.TextMuted, TextAlign = ContentAlignment.MiddleCenter, BackColor = AppConstants.White
-            });
             btnOpen = UiTheme.CreatePrimaryButton("📂  Open", 110);
             btnOpen.Dock = DockStyle.Right;
             btnOpen.Enabled = false;
@@ -66,45 +46,13 @@ namespace Talromex.Forms
             toolbarPanel.Controls.Add(searchBox);
             toolbarPanel.Controls.Add(btnOpen);
 
-            grid = new DataGridView
-            {
-                Dock = DockStyle.Fill, BackgroundColor = AppConstants.ContentBg, BorderStyle = BorderStyle.None,
-                ReadOnly = true, AllowUserToAddRows = false, AllowUserToDeleteRows = false, AllowUserToResizeRows = false,
-                RowHeadersVisible = false, MultiSelect = false, SelectionMode = DataGridViewSelectionMode.FullRowSelect,
-                AutoSizeColumnsMode = DataGridViewAutoSizeColumnsMode.Fill,
-                ColumnHeadersHeightSizeMode = DataGridViewColumnHeadersHeightSizeMode.DisableResizing,
-                ColumnHeadersHeight = 32, EnableHeadersVisualStyles = false, GridColor = AppConstants.CardBorder,
-                Font = new Font("Segoe UI", 9f)
-            };
-            grid.ColumnHeadersDefaultCellStyle.BackColor = AppConstants.SidebarDark;
-            grid.ColumnHeadersDefaultCellStyle.ForeColor = AppConstants.White;
-            grid.ColumnHeadersDefaultCellStyle.Font = new Font("Segoe UI", 9f, FontStyle.Bold);
-            grid.DefaultCellStyle.BackColor = AppConstants.White;
-            grid.DefaultCellStyle.SelectionBackColor = AppConstants.SidebarSelected;
-            grid.DefaultCellStyle.SelectionForeColor = AppConstants.White;
-            grid.DefaultCellStyle.Padding = new Padding(6, 2, 4, 2);
-            grid.AlternatingRowsDefaultCellStyle.BackColor = Color.FromArgb(247, 249, 252);
-            grid.RowTemplate.Height = 30;
-            foreach (var (header, weight) in GridColumns)
-            {
-                grid.Columns.Add(new DataGridViewTextBoxColumn
-                {
-                    HeaderText = header, AutoSizeMode = DataGridViewAutoSizeColumnMode.Fill, FillWeight = weight,
-                    SortMode = DataGridViewColumnSortMode.NotSortable
-                });
-            }
+            grid = UiTheme.CreateListGrid(GridColumns);
             grid.SelectionChanged += (_, _) => btnOpen.Enabled = grid.CurrentRow?.Tag is ClientDocumentItem;
             grid.CellDoubleClick += (_, e) => { if (e.RowIndex >= 0) OpenSelectedDocument(); };
             var bodyPanel = new Panel { Dock = DockStyle.Fill, BackColor = AppConstants.ContentBg, Padding = new Padding(12, 4, 12, 4) };
             bodyPanel.Controls.Add(grid);
 
-            var statusBar = new Panel { Dock = DockStyle.Bottom, Height = 26, BackColor = AppConstants.SidebarDark };
-            lblStatus = new Label
-            {
-                Dock = DockStyle.Fill, Text = "Ready.", ForeColor = AppConstants.SidebarText, Font = new Font("Segoe UI", 8.5f),
-                TextAlign = ContentAlignment.MiddleLeft, Padding = new Padding(12, 0, 0, 0)
-            };
-            statusBar.Controls.Add(lblStatus);
+            var statusBar = UiTheme.CreateStatusBar(out lblStatus);
 
             Controls.Add(bodyPanel);
             Controls.Add(toolbarPanel);

@@ -17,7 +17,6 @@ namespace Talromex.Forms
     {
         private readonly string _noun;
         private readonly string _plural;
-        private readonly (string Header, int Weight)[] _columns;
         private readonly List<T> _all = new List<T>();
         private int _editorRow;
         private bool _loading;
@@ -42,33 +41,12 @@ namespace Talromex.Forms
             Logger = logger;
             _noun = noun;
             _plural = plural;
-            _columns = columns;
 
-            var headerPanel = new Panel { Dock = DockStyle.Top, Height = 64, BackColor = AppConstants.SidebarDark };
-            headerPanel.Controls.Add(new Label
-            {
-                Text = subheading, Dock = DockStyle.Top, Height = 24, ForeColor = AppConstants.SidebarText,
-                Font = new Font("Segoe UI", 8.5f), Padding = new Padding(20, 0, 0, 0)
-            });
-            headerPanel.Controls.Add(new Label
-            {
-                Text = glyph + "  " + title, Dock = DockStyle.Top, Height = 36, ForeColor = AppConstants.White, UseMnemonic = false,
-                Font = new Font("Segoe UI", 15f, FontStyle.Bold), Padding = new Padding(18, 8, 0, 0)
-            });
+            var headerPanel = UiTheme.CreateScreenHeader(glyph + "  " + title, subheading);
 
             var toolbarPanel = new Panel { Dock = DockStyle.Top, Height = 52, BackColor = AppConstants.ContentBg, Padding = new Padding(12, 4, 12, 8) };
-            var searchBox = new Panel { Location = new Point(12, 8), Size = new Size(280, 34), BackColor = AppConstants.White, BorderStyle = BorderStyle.FixedSingle };
-            txtSearch = new TextBox { Dock = DockStyle.Fill, BorderStyle = BorderStyle.None, Font = new Font("Segoe UI", 11f), BackColor = AppConstants.White };
-            txtSearch.SetPlaceholder("Search " + plural + "…");
+            var searchBox = UiTheme.CreateSearchBox("Search " + plural + "…", 280, out txtSearch);
             txtSearch.TextChanged += (_, _) => ApplyFilter();
-            var searchTextHost = new Panel { Dock = DockStyle.Fill, Padding = new Padding(0, 6, 8, 0), BackColor = AppConstants.White };
-            searchTextHost.Controls.Add(txtSearch);
-            searchBox.Controls.Add(searchTextHost);
-            searchBox.Controls.Add(new Label
-            {
-                Text = "🔍", Dock = DockStyle.Left, Width = 32, Font = new Font("Segoe UI Emoji", 10f),
-                ForeColor = AppConstants.TextMuted, TextAlign = ContentAlignment.MiddleCenter, BackColor = AppConstants.White
-            });
             cboFilter = new ComboBox
             {
                 Location = new Point(304, 8), Size = new Size(170, 34), DropDownStyle = ComboBoxStyle.DropDownList,
@@ -98,34 +76,10 @@ namespace Talromex.Forms
             toolbarPanel.Controls.Add(cboFilter);
             toolbarPanel.Controls.Add(actionPanel);
 
-            grid = new DataGridView
-            {
-                Dock = DockStyle.Left, Width = 400, BackgroundColor = AppConstants.ContentBg, BorderStyle = BorderStyle.None,
-                ReadOnly = true, AllowUserToAddRows = false, AllowUserToDeleteRows = false, AllowUserToResizeRows = false,
-                RowHeadersVisible = false, MultiSelect = false, SelectionMode = DataGridViewSelectionMode.FullRowSelect,
-                AutoSizeColumnsMode = DataGridViewAutoSizeColumnsMode.Fill,
-                ColumnHeadersHeightSizeMode = DataGridViewColumnHeadersHeightSizeMode.DisableResizing,
-                ColumnHeadersHeight = 32, EnableHeadersVisualStyles = false, GridColor = AppConstants.CardBorder,
-                Font = new Font("Segoe UI", 9f)
-            };
-            grid.ColumnHeadersDefaultCellStyle.BackColor = AppConstants.SidebarDark;
-            grid.ColumnHeadersDefaultCellStyle.ForeColor = AppConstants.White;
-            grid.ColumnHeadersDefaultCellStyle.Font = new Font("Segoe UI", 9f, FontStyle.Bold);
-            grid.DefaultCellStyle.BackColor = AppConstants.White;
-            grid.DefaultCellStyle.SelectionBackColor = AppConstants.SidebarSelected;
-            grid.DefaultCellStyle.SelectionForeColor = AppConstants.White;
-            grid.DefaultCellStyle.Padding = new Padding(6, 2, 4, 2);
-            grid.AlternatingRowsDefaultCellStyle.BackColor = Color.FromArgb(247, 249, 252);
-            grid.RowTemplate.Height = 30;
+            grid = UiTheme.CreateListGrid(columns);
+            grid.Dock = DockStyle.Left;
+            grid.Width = 400;
             grid.SelectionChanged += Grid_SelectionChanged;
-            foreach (var (header, weight) in columns)
-            {
-                grid.Columns.Add(new DataGridViewTextBoxColumn
-                {
-                    HeaderText = header, AutoSizeMode = DataGridViewAutoSizeColumnMode.Fill, FillWeight = weight,
-                    SortMode = DataGridViewColumnSortMode.NotSortable
-                });
-            }
 
             editorFields = new TableLayoutPanel
             {
@@ -154,13 +108,7 @@ namespace Talromex.Forms
             bodyPanel.Controls.Add(new Splitter { Dock = DockStyle.Left, Width = 6, BackColor = AppConstants.ContentBg, MinExtra = 360, MinSize = 280 });
             bodyPanel.Controls.Add(grid);
 
-            var statusBar = new Panel { Dock = DockStyle.Bottom, Height = 26, BackColor = AppConstants.SidebarDark };
-            lblStatus = new Label
-            {
-                Dock = DockStyle.Fill, Text = "Ready.", ForeColor = AppConstants.SidebarText, Font = new Font("Segoe UI", 8.5f),
-                TextAlign = ContentAlignment.MiddleLeft, Padding = new Padding(12, 0, 0, 0)
-            };
-            statusBar.Controls.Add(lblStatus);
+            var statusBar = UiTheme.CreateStatusBar(out lblStatus);
 
             Controls.Add(bodyPanel);
             Controls.Add(toolbarPanel);

@@ -169,4 +169,84 @@ public static class UiTheme
         grid.Controls.Add(caption, 0, grid.RowStyles.Count - 1);
         grid.Controls.Add(input, 1, grid.RowStyles.Count - 1);
     }
+
+    /// <summary>The dark header of a screen: its title over a one-line description.</summary>
+    public static Panel CreateScreenHeader(string title, string subheading)
+    {
+        var header = new Panel { Dock = DockStyle.Top, Height = 64, BackColor = AppConstants.SidebarDark };
+        header.Controls.Add(new Label
+        {
+            Text = subheading, Dock = DockStyle.Top, Height = 24, ForeColor = AppConstants.SidebarText,
+            Font = new Font("Segoe UI", 8.5f), Padding = new Padding(20, 0, 0, 0),
+        });
+        header.Controls.Add(new Label
+        {
+            Text = title, Dock = DockStyle.Top, Height = 36, ForeColor = AppConstants.White, UseMnemonic = false,
+            Font = new Font("Segoe UI", 15f, FontStyle.Bold), Padding = new Padding(18, 8, 0, 0),
+        });
+        return header;
+    }
+
+    /// <summary>A bordered search box with a magnifier; the text box is handed back for its events.</summary>
+    public static Panel CreateSearchBox(string placeholder, int width, out TextBox textBox)
+    {
+        var box = new Panel { Location = new Point(12, 8), Size = new Size(width, 34), BackColor = AppConstants.White, BorderStyle = BorderStyle.FixedSingle };
+        textBox = new TextBox { Dock = DockStyle.Fill, BorderStyle = BorderStyle.None, Font = new Font("Segoe UI", 11f), BackColor = AppConstants.White };
+        textBox.SetPlaceholder(placeholder);
+        var host = new Panel { Dock = DockStyle.Fill, Padding = new Padding(0, 6, 8, 0), BackColor = AppConstants.White };
+        host.Controls.Add(textBox);
+        box.Controls.Add(host);
+        box.Controls.Add(new Label
+        {
+            Text = "🔍", Dock = DockStyle.Left, Width = 32, Font = new Font("Segoe UI Emoji", 10f),
+            ForeColor = AppConstants.TextMuted, TextAlign = ContentAlignment.MiddleCenter, BackColor = AppConstants.White,
+        });
+        return box;
+    }
+
+    /// <summary>A read-only list of whole rows with fill-weighted columns, styled as the other screens' grids.</summary>
+    public static DataGridView CreateListGrid((string Header, int Weight)[] columns)
+    {
+        var grid = new DataGridView
+        {
+            Dock = DockStyle.Fill, BackgroundColor = AppConstants.ContentBg, BorderStyle = BorderStyle.None,
+            ReadOnly = true, AllowUserToAddRows = false, AllowUserToDeleteRows = false, AllowUserToResizeRows = false,
+            RowHeadersVisible = false, MultiSelect = false, SelectionMode = DataGridViewSelectionMode.FullRowSelect,
+            AutoSizeColumnsMode = DataGridViewAutoSizeColumnsMode.Fill,
+            ColumnHeadersHeightSizeMode = DataGridViewColumnHeadersHeightSizeMode.DisableResizing,
+            ColumnHeadersHeight = 32, EnableHeadersVisualStyles = false, GridColor = AppConstants.CardBorder,
+            Font = new Font("Segoe UI", 9f),
+        };
+        grid.ColumnHeadersDefaultCellStyle.BackColor = AppConstants.SidebarDark;
+        grid.ColumnHeadersDefaultCellStyle.ForeColor = AppConstants.White;
+        grid.ColumnHeadersDefaultCellStyle.Font = new Font("Segoe UI", 9f, FontStyle.Bold);
+        grid.DefaultCellStyle.BackColor = AppConstants.White;
+        grid.DefaultCellStyle.SelectionBackColor = AppConstants.SidebarSelected;
+        grid.DefaultCellStyle.SelectionForeColor = AppConstants.White;
+        grid.DefaultCellStyle.Padding = new Padding(6, 2, 4, 2);
+        grid.AlternatingRowsDefaultCellStyle.BackColor = Color.FromArgb(247, 249, 252);
+        grid.RowTemplate.Height = 30;
+        foreach (var (header, weight) in columns)
+        {
+            grid.Columns.Add(new DataGridViewTextBoxColumn
+            {
+                HeaderText = header, AutoSizeMode = DataGridViewAutoSizeColumnMode.Fill, FillWeight = weight,
+                SortMode = DataGridViewColumnSortMode.NotSortable,
+            });
+        }
+        return grid;
+    }
+
+    /// <summary>The dark status bar at the foot of a screen, with its label handed back.</summary>
+    public static Panel CreateStatusBar(out Label label)
+    {
+        var bar = new Panel { Dock = DockStyle.Bottom, Height = 26, BackColor = AppConstants.SidebarDark };
+        label = new Label
+        {
+            Dock = DockStyle.Fill, Text = "Ready.", ForeColor = AppConstants.SidebarText, Font = new Font("Segoe UI", 8.5f),
+            TextAlign = ContentAlignment.MiddleLeft, Padding = new Padding(12, 0, 0, 0),
+        };
+        bar.Controls.Add(label);
+        return bar;
+    }
 }
