@@ -75,17 +75,18 @@ namespace Talromex.Forms
             {
                 var cancelled = _cancellation.IsCancellationRequested;
                 _logger.Log(ex, nameof(AppUpdateForm));
-                _cancellation.Dispose();
-                _cancellation = null;
                 btnUpdate.Enabled = true;
                 lblStatus.Text = cancelled ? "The download was cancelled." : "The download failed.";
                 MessageBox.Show(cancelled ? "The update download was cancelled." : "Unable to download the update: " + ex.Message,
                     "Update App", MessageBoxButtons.OK, cancelled ? MessageBoxIcon.Information : MessageBoxIcon.Warning);
                 return;
             }
+            finally
+            {
+                _cancellation.Dispose();
+                _cancellation = null;
+            }
 
-            _cancellation.Dispose();
-            _cancellation = null;
             try
             {
                 // The updater replaces the executable once this process has exited.

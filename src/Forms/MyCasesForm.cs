@@ -268,10 +268,10 @@ public class MyCasesForm : BaseForm
             using var form = new AddCaseForm(_logger, _caseStore, _clientStore);
             // In add mode the dialog stays open for the next entry and ends with Cancel, so the
             // list is refreshed whatever it returns.
-            var before = _caseStore.GetAll().Count;
+            var before = _allCases.Count;
             form.ShowDialog(this);
             RefreshCases();
-            if (_caseStore.GetAll().Count > before) lblStatus.Text = "New case added.";
+            if (_allCases.Count > before) lblStatus.Text = "New case added.";
         }
         catch (Exception ex)
         {
