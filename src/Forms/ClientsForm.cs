@@ -235,7 +235,9 @@ namespace Talromex.Forms
         {
             // Clearing or refilling the grid also raises this event, and CurrentRow can then be
             // null. The Tag cast gives null in that case, which clears the detail area and
-            // disables the client-dependent buttons.
+            // disables the client-dependent buttons. Disposing the grid raises it as well, and
+            // then the detail grids are already gone, so a form being disposed is not refilled.
+            if (this.Disposing || this.IsDisposed) return;
             this._selectedClient = this.clientsGrid.CurrentRow?.Tag as ClientItem;
             this.ShowClientDetail(this._selectedClient);
         }
@@ -559,7 +561,8 @@ namespace Talromex.Forms
 
             using var dialog = new ClientFeeForm(this._logger, this._clientStore, this._caseStore, this._selectedClient.ClientId);
             if (dialog.ShowDialog(this) != DialogResult.OK) return;
-            this.ShowClientDetail(this._selectedClient);
+            // A fee changes the client's outstanding amount in the list as well as the detail.
+            this.RefreshAndReselect(this._selectedClient.ClientId);
             this.detailTabs.SelectedTab = this.tabFees;
         }
 
@@ -576,7 +579,7 @@ namespace Talromex.Forms
 
             using var dialog = new ClientFeeForm(this._logger, this._clientStore, this._caseStore, this._selectedClient.ClientId, fee);
             if (dialog.ShowDialog(this) != DialogResult.OK) return;
-            this.ShowClientDetail(this._selectedClient);
+            this.RefreshAndReselect(this._selectedClient.ClientId);
         }
 
         private void BtnDeleteFee_Click(object sender, EventArgs e)
@@ -590,7 +593,7 @@ namespace Talromex.Forms
             try
             {
                 this._clientStore.DeleteFee(fee.FeeId);
-                this.ShowClientDetail(this._selectedClient);
+                this.RefreshAndReselect(this._selectedClient?.ClientId);
                 this.lblStatus.Text = "Fee entry deleted.";
             }
             catch (Exception ex)

@@ -94,6 +94,47 @@ public sealed class ClientCaseTests
         Assert.Equal(("Paid", 0m), (Clients.GetFees(id).Single().Status, Clients.GetOutstanding(id)));
     }
 
+    private ClientsForm OpenClients(string name)
+    {
+        var form = _app.Get<ClientsForm>();
+        form.Show();
+        Ui.Type(form, "txtSearch", name);
+        return form;
+    }
+
+    [Fact]
+    public void LeavingClientsWithAClientSelectedRaisesNothing()
+    {
+        var name = "Ravi Joshi " + Guid.NewGuid();
+        var id = AddClient(name);
+        Clients.AddDocument(new ClientDocumentItem { ClientId = id, FileName = "vakalatnama.pdf", StoredPath = "/tmp/vakalatnama.pdf", DocumentType = "Agreement" });
+        Clients.AddFee(new ClientFeeItem { ClientId = id, FeeType = "Appearance", Amount = 2500m });
+        var form = OpenClients(name);
+        Assert.Equal(new[] { "vakalatnama.pdf" }, Ui.Column(form, "documentsGrid", 0));
+
+        form.Dispose();
+    }
+
+    [Fact]
+    public void FeeAddedOnTheClientsScreenShowsInTheClientsOutstanding()
+    {
+        var name = "Anita Desai " + Guid.NewGuid();
+        AddClient(name);
+        using var form = OpenClients(name);
+        using var fill = new Timer { Interval = 50 };
+        fill.Tick += (_, _) =>
+        {
+            if (Application.OpenForms.OfType<ClientFeeForm>().FirstOrDefault() is not { } fee) return;
+            Ui.Control<NumericUpDown>(fee, "numAmount").Value = 5000m;
+            Ui.Click(fee, "btnSave");
+        };
+        fill.Start();
+        Ui.Control<TabControl>(form, "detailTabs").SelectedTab = Ui.Control<TabPage>(form, "tabFees");
+        Ui.Click(form, "btnAddFee");
+
+        Assert.Equal(new[] { "₹ 5,000.00" }, Ui.Column(form, "clientsGrid", 3));
+    }
+
     private AddCaseForm FillCase(string caseNumber)
     {
         var form = _app.Get<AddCaseForm>();
