@@ -564,7 +564,7 @@ public class AddCaseForm : BaseForm
         Wide("Remarks", txtRemarks, false, 48);
 
         card = new Panel { Dock = DockStyle.Top, BackColor = AppConstants.White, AutoSize = true, AutoSizeMode = AutoSizeMode.GrowAndShrink, Margin = new Padding(0) };
-        card.Paint += (_, e) => e.Graphics.DrawRectangle(new Pen(AppConstants.CardBorder), 0, 0, card.Width - 1, card.Height - 1);
+        card.Paint += (_, e) => { using var pen = new Pen(AppConstants.CardBorder); e.Graphics.DrawRectangle(pen, 0, 0, card.Width - 1, card.Height - 1); };
         card.Controls.Add(grid);
 
         contentPanel = new Panel { Dock = DockStyle.Fill, BackColor = AppConstants.ContentBg, Padding = new Padding(16, 12, 16, 8), AutoScroll = true };

@@ -138,7 +138,7 @@ public class CaseDiaryForm : BaseForm
             row.Cells[4].Style.ForeColor = StatusColor(caseItem.Status);
             // Index 4 is the "Status" entry in GridColumns; reordering that array must move this
             // index with it.
-            row.Cells[4].Style.Font = new Font("Segoe UI", 9F, FontStyle.Bold);
+            row.Cells[4].Style.Font = UiTheme.BoldCellFont;
         }
 
         // No row starts selected, so Open stays disabled until the user picks one.

@@ -303,7 +303,7 @@ namespace Talromex.Forms
                 // Index 4 is the Status column; it must match the column order in
                 // BuildCaseColumns.
                 row.Cells[4].Style.ForeColor = StatusColor(item.Status);
-                row.Cells[4].Style.Font = new Font("Segoe UI", 9F, FontStyle.Bold);
+                row.Cells[4].Style.Font = UiTheme.BoldCellFont;
             }
 
             this.casesGrid.ClearSelection();
@@ -352,7 +352,7 @@ namespace Talromex.Forms
                 row.Tag = fee;
                 // Index 6 is the Status column; it must match the column order in BuildFeeColumns.
                 row.Cells[6].Style.ForeColor = FeeStatusColor(fee.Status);
-                row.Cells[6].Style.Font = new Font("Segoe UI", 9F, FontStyle.Bold);
+                row.Cells[6].Style.Font = UiTheme.BoldCellFont;
             }
 
             this.feesGrid.ClearSelection();
@@ -839,7 +839,7 @@ namespace Talromex.Forms
                 Height = 58,
                 BackColor = AppConstants.White,
             };
-            this.detailHeader.Paint += (_, e) => e.Graphics.DrawRectangle(new Pen(AppConstants.CardBorder), 0, 0, this.detailHeader.Width - 1, this.detailHeader.Height - 1);
+            this.detailHeader.Paint += (_, e) => { using var pen = new Pen(AppConstants.CardBorder); e.Graphics.DrawRectangle(pen, 0, 0, this.detailHeader.Width - 1, this.detailHeader.Height - 1); };
 
             this.lblClientName = new Label
             {

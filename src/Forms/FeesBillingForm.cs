@@ -158,7 +158,7 @@ namespace Talromex.Forms
                 row.Tag = item;
                 var statusCell = row.Cells[4];
                 statusCell.Style.ForeColor = StatusColor(item);
-                statusCell.Style.Font = new Font("Segoe UI", 9F, FontStyle.Bold);
+                statusCell.Style.Font = UiTheme.BoldCellFont;
                 // Only open balances are tinted: red when overdue, amber otherwise.
                 if (item.Balance > 0 && !item.IsCancelled)
                     row.Cells[3].Style.ForeColor = item.IsOverdue ? AppConstants.AccentRed : AppConstants.AccentAmber;
@@ -326,20 +326,23 @@ namespace Talromex.Forms
             }
 
             // InvoiceId is 0 for a new invoice. The Insert or Update branch below is chosen by the
-            // same _currentId.
+            // same _currentId. An edited invoice keeps its stored description; the box holds it
+            // only when the invoice has no notes (see LoadIntoEditor), and then edits it.
+            var stored = _all.FirstOrDefault(i => i.InvoiceId == _currentId);
+            bool boxIsDescription = stored != null && string.IsNullOrEmpty(stored.Notes) && !string.IsNullOrEmpty(stored.Description);
             var model = new InvoiceItem
             {
                 InvoiceId = _currentId,
                 InvoiceNo = invoiceNo,
                 ClientName = client,
                 LinkedCase = txtLinkedCase.Text.Trim(),
-                Description = string.Empty,
+                Description = boxIsDescription ? rtbNotes.Text : stored?.Description ?? string.Empty,
                 InvoiceDate = dtpInvoice.Checked ? dtpInvoice.Value.Date : (DateTime?)null,
                 DueDate = dtpDue.Checked ? dtpDue.Value.Date : (DateTime?)null,
                 Amount = amount,
                 PaidAmount = paid,
                 Status = ResolveStatus(cboStatus.SelectedItem as string ?? "Draft", amount, paid),
-                Notes = rtbNotes.Text
+                Notes = boxIsDescription ? string.Empty : rtbNotes.Text
             };
 
             try
@@ -577,7 +580,7 @@ namespace Talromex.Forms
                 BackColor = AppConstants.White,
                 Padding = new Padding(12, 10, 12, 6)
             };
-            editorFields.Paint += (_, e) => e.Graphics.DrawRectangle(new Pen(AppConstants.CardBorder), 0, 0, editorFields.Width - 1, editorFields.Height - 1);
+            editorFields.Paint += (_, e) => { using var pen = new Pen(AppConstants.CardBorder); e.Graphics.DrawRectangle(pen, 0, 0, editorFields.Width - 1, editorFields.Height - 1); };
             editorFields.ColumnStyles.Add(new ColumnStyle(SizeType.Absolute, 95F));
             editorFields.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 55F));
             editorFields.ColumnStyles.Add(new ColumnStyle(SizeType.Absolute, 95F));
@@ -741,7 +744,7 @@ namespace Talromex.Forms
         private static Panel BuildSummaryCard(string caption, Color accent, out Label valueLabel)
         {
             Panel card = new() { Dock = DockStyle.Fill, Margin = new Padding(6), BackColor = AppConstants.White };
-            card.Paint += (_, e) => e.Graphics.DrawRectangle(new Pen(AppConstants.CardBorder), 0, 0, card.Width - 1, card.Height - 1);
+            card.Paint += (_, e) => { using var pen = new Pen(AppConstants.CardBorder); e.Graphics.DrawRectangle(pen, 0, 0, card.Width - 1, card.Height - 1); };
             Panel strip = new() { Dock = DockStyle.Left, Width = 5, BackColor = accent };
             valueLabel = new Label
             {

@@ -175,7 +175,7 @@ public class MyCasesForm : BaseForm
             row.Tag = c;
             // Colour-code the status cell
             row.Cells[5].Style.ForeColor = StatusColor(c.Status);
-            row.Cells[5].Style.Font = new Font("Segoe UI", 9f, FontStyle.Bold);
+            row.Cells[5].Style.Font = UiTheme.BoldCellFont;
         }
         grid.ClearSelection();
         grid.ResumeLayout();
@@ -597,8 +597,11 @@ public class MyCasesForm : BaseForm
         };
         // Width-1 and Height-1 keep the border inside the card. A 200-pixel card draws from x 0 to
         // 199.
-        card.Paint += (_, e) => e.Graphics.DrawRectangle(
-            new Pen(AppConstants.CardBorder), 0, 0, card.Width - 1, card.Height - 1);
+        card.Paint += (_, e) =>
+        {
+            using var pen = new Pen(AppConstants.CardBorder);
+            e.Graphics.DrawRectangle(pen, 0, 0, card.Width - 1, card.Height - 1);
+        };
 
         var leftBar = new Panel
         {

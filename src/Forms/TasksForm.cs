@@ -203,11 +203,11 @@ namespace Talromex.Forms
                 row.Tag = item;
 
                 row.Cells[1].Style.ForeColor = PriorityColor(item.Priority);
-                row.Cells[1].Style.Font = new Font("Segoe UI", 9f, FontStyle.Bold);
+                row.Cells[1].Style.Font = UiTheme.BoldCellFont;
 
                 var statusCell = row.Cells[3];
                 statusCell.Style.ForeColor = StatusColor(item);
-                statusCell.Style.Font = new Font("Segoe UI", 9f, FontStyle.Bold);
+                statusCell.Style.Font = UiTheme.BoldCellFont;
 
                 if (item.IsOverdue)
                 {
@@ -642,7 +642,7 @@ namespace Talromex.Forms
         BackColor = Talromex.Utilities.AppConstants.White,
         Padding = new System.Windows.Forms.Padding(12, 10, 12, 6) };
         editorFields.Paint += new System.Windows.Forms.PaintEventHandler(
-            (_, e) => e.Graphics.DrawRectangle(new Pen(Talromex.Utilities.AppConstants.CardBorder), 0, 0, editorFields.Width - 1, editorFields.Height - 1));
+            (_, e) => { using var pen = new Pen(Talromex.Utilities.AppConstants.CardBorder); e.Graphics.DrawRectangle(pen, 0, 0, editorFields.Width - 1, editorFields.Height - 1); });
         editorFields.ColumnStyles.Add(new System.Windows.Forms.ColumnStyle(System.Windows.Forms.SizeType.Absolute, 95F));
         editorFields.ColumnStyles.Add(new System.Windows.Forms.ColumnStyle(System.Windows.Forms.SizeType.Percent, 55F));
         editorFields.ColumnStyles.Add(new System.Windows.Forms.ColumnStyle(System.Windows.Forms.SizeType.Absolute, 95F));
@@ -785,7 +785,7 @@ namespace Talromex.Forms
             // Width - 1 and Height - 1 keep the one-pixel border inside the client area, where
             // DrawRectangle would otherwise clip the right and bottom edges.
             card.Paint += new System.Windows.Forms.PaintEventHandler(
-                (_, e) => e.Graphics.DrawRectangle(new Pen(Talromex.Utilities.AppConstants.CardBorder), 0, 0, card.Width - 1, card.Height - 1));
+                (_, e) => { using var pen = new Pen(Talromex.Utilities.AppConstants.CardBorder); e.Graphics.DrawRectangle(pen, 0, 0, card.Width - 1, card.Height - 1); });
             var stripe = new System.Windows.Forms.Panel { Dock = System.Windows.Forms.DockStyle.Left, Width = 5, BackColor = accent };
             valueLabel = new System.Windows.Forms.Label {
                 Text = "0", Dock = System.Windows.Forms.DockStyle.Top, Height = 34,

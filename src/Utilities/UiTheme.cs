@@ -10,6 +10,11 @@ namespace Talromex.Utilities;
 public static class UiTheme
 {
     /// <summary>
+    /// The bold status text of grid cells. One shared font, so refilling a grid makes no new ones.
+    /// </summary>
+    public static readonly Font BoldCellFont = new Font("Segoe UI", 9f, FontStyle.Bold);
+
+    /// <summary>
     /// Controls without a font of their own inherit this 9.5pt Segoe UI.
     /// </summary>
     public static void ApplyFormStyle(Form form)

@@ -1,4 +1,6 @@
+using System.Windows.Forms;
 using Microsoft.Data.Sqlite;
+using Talromex.Forms;
 using Talromex.Models;
 using Talromex.Repositories;
 using Talromex.Services;
@@ -43,6 +45,32 @@ public sealed class PracticeTests
         Assert.Equal(10000m, saved.Balance);
         var prefix = "INV-" + DateTime.Today.Year + "-";
         Assert.Equal(prefix + (int.Parse(number.Substring(prefix.Length)) + 1).ToString("000"), invoices.NextInvoiceNo());
+    }
+
+    [Fact]
+    public void EditedInvoiceKeepsItsDescription()
+    {
+        var invoices = _app.Get<IInvoiceRepository>();
+        var number = "INV-D-" + Guid.NewGuid().ToString("N").Substring(0, 8);
+        invoices.Insert(new InvoiceItem { InvoiceNo = number, ClientName = "Sunita Jadhav", Description = "Written statement", Notes = "Cheque awaited", Amount = 8000m });
+        invoices.Insert(new InvoiceItem { InvoiceNo = number + "-2", ClientName = "Sunita Jadhav", Description = "Bail application", Amount = 3000m });
+        using var form = _app.Get<FeesBillingForm>();
+        form.Show();
+        Ui.Type(form, "txtSearch", number);
+        var grid = Ui.Control<DataGridView>(form, "grid");
+        void Select(string no) => grid.CurrentCell = grid.Rows.Cast<DataGridViewRow>().Single(r => ((InvoiceItem)r.Tag).InvoiceNo == no).Cells[0];
+
+        Select(number);
+        Ui.Type(form, "txtPaid", "8000");
+        Ui.Click(form, "btnSave");
+        Select(number + "-2");
+        Ui.Type(form, "rtbNotes", "Bail application and hearing");
+        Ui.Click(form, "btnSave");
+
+        var first = invoices.GetAll().Single(i => i.InvoiceNo == number);
+        Assert.Equal(("Written statement", "Cheque awaited", 8000m), (first.Description, first.Notes, first.PaidAmount));
+        var second = invoices.GetAll().Single(i => i.InvoiceNo == number + "-2");
+        Assert.Equal(("Bail application and hearing", ""), (second.Description, second.Notes));
     }
 
     [Fact]
