@@ -96,9 +96,9 @@ namespace Talromex.Repositories
             int year = DateTime.Today.Year;
             string prefix = "INV-" + year + "-";
 
-            // InvoiceNo compares as text, so this row is the highest number only while that year's
-            // suffixes all have the same width.
-            const string sql = @"SELECT InvoiceNo FROM tbl_invoices WHERE InvoiceNo LIKE @Prefix ORDER BY InvoiceNo DESC LIMIT 1";
+            // InvoiceNo compares as text, so the longer number ranks first: "INV-2025-1000" comes
+            // before "INV-2025-999".
+            const string sql = @"SELECT InvoiceNo FROM tbl_invoices WHERE InvoiceNo LIKE @Prefix ORDER BY LENGTH(InvoiceNo) DESC, InvoiceNo DESC LIMIT 1";
 
             using (var conn = SqliteHelper.OpenConnection())
             using (var cmd = conn.CreateCommand())

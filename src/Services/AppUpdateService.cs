@@ -58,12 +58,18 @@ namespace Talromex.Services
 
             // Loop until the copy succeeds (original process has exited and
             // released its file lock), then relaunch and clean up the temp EXE.
+            // After 30 failed tries (a folder the user cannot write to) the
+            // current EXE is relaunched as it is.
             string batchBody =
                 "@echo off\r\n" +
+                "set tries=0\r\n" +
                 ":retry\r\n" +
                 "ping 127.0.0.1 -n 2 >nul\r\n" +
                 $"copy /y \"{downloadedExePath}\" \"{currentExe}\" >nul 2>&1\r\n" +
-                "if errorlevel 1 goto retry\r\n" +
+                "if not errorlevel 1 goto launch\r\n" +
+                "set /a tries+=1\r\n" +
+                "if %tries% lss 30 goto retry\r\n" +
+                ":launch\r\n" +
                 $"start \"\" \"{currentExe}\"\r\n" +
                 $"del \"{downloadedExePath}\" >nul 2>&1\r\n" +
                 "(goto) 2>nul & del \"%~f0\"\r\n";

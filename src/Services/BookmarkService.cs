@@ -172,7 +172,7 @@ namespace Talromex.Services
                 return 0;
             }
 
-            List<BookmarkedJudgment> incoming = ParseFile(filePath);
+            List<BookmarkedJudgment> incoming = ParseFile(filePath) ?? new List<BookmarkedJudgment>();
             lock (_gate)
             {
                 List<BookmarkedJudgment> list = Load();
@@ -207,12 +207,19 @@ namespace Talromex.Services
                 return _cache;
             }
 
+            // A file that could not be read is not cached as empty: the next call reads it again,
+            // and Save refuses to replace it meanwhile.
             _cache = File.Exists(FilePath) ? ParseFile(FilePath) : new List<BookmarkedJudgment>();
-            return _cache;
+            return _cache ?? new List<BookmarkedJudgment>();
         }
 
         private void Save(List<BookmarkedJudgment> list)
         {
+            if (_cache == null)
+            {
+                throw new IOException("The bookmark file could not be read, so it was not overwritten.");
+            }
+
             Directory.CreateDirectory(AppConstants.DatabaseDirectory);
             WriteLines(FilePath, list);
         }
@@ -244,6 +251,7 @@ namespace Talromex.Services
             catch (Exception exception)
             {
                 _logger.Log(exception, "BookmarkService");
+                return null;
             }
 
             return list;
@@ -263,6 +271,7 @@ namespace Talromex.Services
             catch (Exception exception)
             {
                 _logger.Log(exception, "BookmarkService");
+                throw;
             }
         }
 

@@ -121,8 +121,9 @@ public sealed class JudgementRtfStore : IJudgementRtfStore
         string trimmed = judgementId.Trim();
         yield return trimmed;
         // "12.0" yields "12.0" and then "12". "12" yields only itself, and "12.5" yields only
-        // itself.
-        if (double.TryParse(trimmed, out var numeric) && Math.Abs(numeric % 1) < 0.0001)
+        // itself, whatever the machine's culture.
+        if (double.TryParse(trimmed, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var numeric)
+            && Math.Abs(numeric % 1) < 0.0001)
         {
             string asInt = ((long)numeric).ToString();
             if (!string.Equals(asInt, trimmed, StringComparison.Ordinal)) yield return asInt;

@@ -957,11 +957,21 @@ namespace Talromex.Services
                 throw new InvalidOperationException(
                     $"No search index found at:\n{AppConstants.LuceneIndexPath}");
 
-            foreach (var path in paths)
+            try
             {
-                var dir = FSDirectory.Open(path);
-                _directories.Add(dir);
-                _subReaders.Add(DirectoryReader.Open(dir));
+                foreach (var path in paths)
+                {
+                    var dir = FSDirectory.Open(path);
+                    _directories.Add(dir);
+                    _subReaders.Add(DirectoryReader.Open(dir));
+                }
+            }
+            catch
+            {
+                // A path that fails to open leaves no partial list behind: what did open is
+                // released, and the next search opens every path again.
+                ReleaseReader();
+                throw;
             }
 
             _reader = ComposeReader();

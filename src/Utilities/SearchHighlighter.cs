@@ -88,16 +88,15 @@ internal static partial class SearchHighlighter
     }
 
     /// <summary>
-    /// The text is encoded before matching, so the terms are encoded too; "A &amp; B" is searched
-    /// as "A &amp;amp; B".
+    /// The terms are matched in the plain text and WrapRanges encodes the text around the tags, so
+    /// a term such as "39" never lands inside an encoded character such as "&amp;#39;".
     /// </summary>
     public static string WrapHtml(string? plainText, IReadOnlyList<string> terms)
     {
-        var body = WebUtility.HtmlEncode(plainText ?? string.Empty);
-        if (terms.Count == 0) return body;
+        var text = plainText ?? string.Empty;
+        if (terms.Count == 0) return WebUtility.HtmlEncode(text);
 
-        var encoded = terms.Select(WebUtility.HtmlEncode).Where(t => t.Length > 0).ToList();
-        return WrapRanges(body, encoded, "<span style=\"background-color:#ffff00;\">", "</span>");
+        return WrapRanges(text, terms.Where(t => t.Length > 0).ToList(), "<span style=\"background-color:#ffff00;\">", "</span>");
     }
 
     /// <summary>
@@ -213,29 +212,31 @@ internal static partial class SearchHighlighter
 
     /// <summary>
     /// Each maximal run of marked characters gets one open/close pair, so overlapping or adjacent
-    /// hits form a single span.
+    /// hits form a single span. Each run of the plain text is HTML-encoded as it is written.
     /// </summary>
     private static string WrapRanges(string text, IReadOnlyList<string> terms, string open, string close)
     {
         var marks = BuildMarks(text, terms);
         var sb = new StringBuilder(text.Length + 64);
         var inside = false;
+        var run = 0;
         for (var i = 0; i < text.Length; i++)
         {
             if (marks[i] && !inside)
             {
-                sb.Append(open);
+                sb.Append(WebUtility.HtmlEncode(text.Substring(run, i - run))).Append(open);
                 inside = true;
+                run = i;
             }
             else if (!marks[i] && inside)
             {
-                sb.Append(close);
+                sb.Append(WebUtility.HtmlEncode(text.Substring(run, i - run))).Append(close);
                 inside = false;
+                run = i;
             }
-
-            sb.Append(text[i]);
         }
 
+        sb.Append(WebUtility.HtmlEncode(text.Substring(run)));
         if (inside) sb.Append(close);
         return sb.ToString();
     }

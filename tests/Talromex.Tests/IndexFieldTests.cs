@@ -66,6 +66,13 @@ public sealed class IndexFieldTests
 
         Assert.Equal(before, MaxDoc());
         Assert.Equal(new DateTime(2000, 1, 1), CaseIndexSyncState.Read());
+
+        // A cancelled first build commits nothing, so the next one reads every row again.
+        System.IO.Directory.Delete(AppConstants.JudgementIndexWritePath, true);
+        Assert.Throws<OperationCanceledException>(() => _app.Get<ILuceneIndexService>().UpdateCaseIndexFromMySql(
+            new Reporter(p => { if (p.Done >= 1) cancel.Cancel(); }), cancel.Token));
+        Assert.Empty(System.IO.Directory.GetFiles(AppConstants.JudgementIndexWritePath, "segments*"));
+        Assert.Equal(before, _app.Get<ILuceneIndexService>().UpdateCaseIndexFromMySql(null!, CancellationToken.None));
     }
 
     private static int MaxDoc()

@@ -45,6 +45,10 @@ public sealed class PracticeTests
         Assert.Equal(10000m, saved.Balance);
         var prefix = "INV-" + DateTime.Today.Year + "-";
         Assert.Equal(prefix + (int.Parse(number.Substring(prefix.Length)) + 1).ToString("000"), invoices.NextInvoiceNo());
+
+        invoices.Insert(new InvoiceItem { InvoiceNo = prefix + "999", ClientName = "Sunita Jadhav" });
+        invoices.Insert(new InvoiceItem { InvoiceNo = prefix + "1000", ClientName = "Sunita Jadhav" });
+        Assert.Equal(prefix + "1001", invoices.NextInvoiceNo());
     }
 
     [Fact]

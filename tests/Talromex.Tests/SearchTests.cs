@@ -1,4 +1,11 @@
+using System.Globalization;
+using System.Threading;
+using System.IO;
+using System.Reflection;
+using Microsoft.Extensions.DependencyInjection;
+using Talromex.Forms;
 using Talromex.Services;
+using Talromex.Utilities;
 
 namespace Talromex.Tests;
 
@@ -40,11 +47,49 @@ public sealed class SearchTests
     }
 
     [Fact]
+    public void HighlightedJudgementKeepsItsEncodedCharactersWhole()
+    {
+        using var form = _app.Get<SearchResultsForm>();
+        form.Search("premises 39");
+        form.Show();
+
+        var html = (string)typeof(SearchResultsForm).GetMethod("BuildJudgementHtml", BindingFlags.Instance | BindingFlags.NonPublic)!
+            .Invoke(form, new object[] { _app.Get<ILuceneSearchService>().FindByJudgementId("104")! })!;
+        Assert.Contains("son&#39;s business", html);
+        Assert.Contains("<span style=\"background-color:#ffff00;\">premises</span>", html);
+    }
+
+    [Fact]
+    public void BookmarksAreNotOverwrittenWhileTheirFileCannotBeRead()
+    {
+        var search = _app.Get<ILuceneSearchService>();
+        var (first, second) = (search.FindByJudgementId("101")!, search.FindByJudgementId("102")!);
+        var saved = ActivatorUtilities.CreateInstance<BookmarkService>(_app.Services);
+        if (!saved.IsBookmarked(first)) Assert.True(saved.Toggle(first));
+
+        var bookmarks = ActivatorUtilities.CreateInstance<BookmarkService>(_app.Services);
+        using (new FileStream(Path.Combine(AppConstants.DatabaseDirectory, "bookmarked-judgements.txt"), FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+        {
+            Assert.False(bookmarks.IsBookmarked(first));
+            Assert.Throws<IOException>(() => bookmarks.Toggle(second));
+        }
+
+        Assert.True(bookmarks.IsBookmarked(first));
+        Assert.False(bookmarks.IsBookmarked(second));
+    }
+
+    [Fact]
     public void RtfStoreReadsAJudgementFromTheServer()
     {
         var rtf = _app.Get<IJudgementRtfStore>().GetRtf("101");
 
         Assert.StartsWith("{\\rtf", rtf);
         Assert.Contains("Ramesh Patil", rtf);
+
+        // "10.1" is no whole number, so it is not read as judgement 101 where "." groups digits.
+        var culture = Thread.CurrentThread.CurrentCulture;
+        Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+        try { Assert.Null(_app.Get<IJudgementRtfStore>().GetRtf("10.1")); }
+        finally { Thread.CurrentThread.CurrentCulture = culture; }
     }
 }
