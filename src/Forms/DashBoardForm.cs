@@ -248,8 +248,11 @@ namespace Talromex.Forms
                 BackColor = AppConstants.White
             };
             // The border is drawn one pixel inside, so its right and bottom edges show.
-            card.Paint += (_, e) => e.Graphics.DrawRectangle(
-                new Pen(AppConstants.CardBorder), 0, 0, card.Width - 1, card.Height - 1);
+            card.Paint += (_, e) =>
+            {
+                using var pen = new Pen(AppConstants.CardBorder);
+                e.Graphics.DrawRectangle(pen, 0, 0, card.Width - 1, card.Height - 1);
+            };
 
             ProgressBar bar = new ProgressBar
             {
@@ -372,6 +375,8 @@ namespace Talromex.Forms
         {
             if (recentJudgmentsBody == null) return;
 
+            // Removed rows are disposed, which also unhooks their resize handlers from the body.
+            foreach (Control old in recentJudgmentsBody.Controls.Cast<Control>().ToList()) old.Dispose();
             recentJudgmentsBody.Controls.Clear();
             AddJudgmentRow(recentJudgmentsBody, "Loading recent judgements…", string.Empty, string.Empty);
 
@@ -397,6 +402,7 @@ namespace Talromex.Forms
                 {
                     // The card may have been disposed by the time the results arrive.
                     if (recentJudgmentsBody == null || recentJudgmentsBody.IsDisposed) return;
+                    foreach (Control old in recentJudgmentsBody.Controls.Cast<Control>().ToList()) old.Dispose();
                     recentJudgmentsBody.Controls.Clear();
                     IReadOnlyList<SearchHit> hits = t.Result;
                     if (hits == null)
@@ -657,7 +663,10 @@ namespace Talromex.Forms
             };
 
             row.SizeChanged += (_, __) => rewrap();
-            body.SizeChanged += (_, __) => rewrap();
+            // Unhooked when the row is disposed, so removed rows leave no handler on the body.
+            EventHandler bodyResized = (_, __) => rewrap();
+            body.SizeChanged += bodyResized;
+            row.Disposed += (_, __) => body.SizeChanged -= bodyResized;
 
             Panel divider = new Panel
             {
@@ -1951,7 +1960,8 @@ namespace Talromex.Forms
             // The bar panel itself draws a 1 px line along its bottom row.
             divider.Paint += (s, e) =>
             {
-                e.Graphics.DrawLine(new Pen(AppConstants.CardBorder), 0, divider.Height - 1, divider.Width, divider.Height - 1);
+                using var pen = new Pen(AppConstants.CardBorder);
+                e.Graphics.DrawLine(pen, 0, divider.Height - 1, divider.Width, divider.Height - 1);
             };
 
             FlowLayoutPanel rightGroup = new FlowLayoutPanel
@@ -2666,8 +2676,11 @@ namespace Talromex.Forms
             textBlock.SizeChanged += (_, __) => rewrap();
             // Fires once the flow layout has assigned the row its real width.
             row.SizeChanged += (_, __) => rewrap();
-            // Also fires when a scrollbar appears, reflowing every row.
-            body.SizeChanged += (_, __) => rewrap();
+            // Also fires when a scrollbar appears, reflowing every row. Unhooked when the row is
+            // disposed, so removed rows leave no handler on the body.
+            EventHandler bodyResized = (_, __) => rewrap();
+            body.SizeChanged += bodyResized;
+            row.Disposed += (_, __) => body.SizeChanged -= bodyResized;
 
             textBlock.Controls.Add(lblSub);
             textBlock.Controls.Add(lblTitle);

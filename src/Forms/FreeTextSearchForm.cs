@@ -396,6 +396,9 @@ namespace Talromex.Forms
             WinFormsCompat.SetPlaceholder(txtQuery,
                 "Type any word or phrase and press Enter…", true);
             txtQuery.KeyDown += TxtQuery_KeyDown;
+            // Tab is a dialog key that raises no KeyDown, unless it is taken as input while the
+            // dropdown has an entry to take.
+            txtQuery.PreviewKeyDown += (_, e) => e.IsInputKey |= e.KeyCode == Keys.Tab && lstSuggestions.Visible && lstSuggestions.SelectedIndex >= 0;
             txtQuery.TextChanged += TxtQuery_TextChanged;
             suggestTimer = new System.Windows.Forms.Timer(components) { Interval = 450 };
             suggestTimer.Tick += SuggestTimer_Tick;

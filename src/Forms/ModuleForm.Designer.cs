@@ -62,7 +62,10 @@ namespace Talromex.Forms
                 Padding = new System.Windows.Forms.Padding(18, 14, 18, 14)
             };
             introCard.Paint += (_, e) =>
-                e.Graphics.DrawRectangle(new System.Drawing.Pen(Utilities.AppConstants.CardBorder), 0, 0, introCard.Width - 1, introCard.Height - 1);
+            {
+                using var pen = new System.Drawing.Pen(Utilities.AppConstants.CardBorder);
+                e.Graphics.DrawRectangle(pen, 0, 0, introCard.Width - 1, introCard.Height - 1);
+            };
 
             var introAccent = new System.Windows.Forms.Panel
             {

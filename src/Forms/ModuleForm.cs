@@ -63,8 +63,10 @@ namespace Talromex.Forms
                 BackColor = AppConstants.White
             };
             card.Paint += (_, e) =>
-                e.Graphics.DrawRectangle(new Pen(AppConstants.CardBorder),
-                    0, 0, card.Width - 1, card.Height - 1);
+            {
+                using var pen = new Pen(AppConstants.CardBorder);
+                e.Graphics.DrawRectangle(pen, 0, 0, card.Width - 1, card.Height - 1);
+            };
 
             var accentBar = new Panel
             {

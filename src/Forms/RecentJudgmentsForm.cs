@@ -21,6 +21,7 @@ namespace Talromex.Forms
     {
         /// <summary>Maximum number of bookmarked judgments shown in the grid.</summary>
         private const int MaxRecords = 200;
+        private const string LoadFailedStatus = "Unable to load bookmarked judgements.";
         private readonly ILuceneSearchService _searchService;
         private readonly IBookmarkService _bookmarks;
         private readonly IExceptionLogger _logger;
@@ -151,7 +152,7 @@ namespace Talromex.Forms
             {
                 _logger.Log(ex, nameof(RecentJudgmentsForm));
                 // The grid is not cleared here, so it may keep rows from an earlier load.
-                lblStatus.Text = "Unable to load bookmarked judgements.";
+                lblStatus.Text = LoadFailedStatus;
             }
             finally
             {
@@ -265,11 +266,12 @@ namespace Talromex.Forms
             {
                 int added = _bookmarks.Import(dialog.FileName);
                 // The reload overwrites the status line, so the import message is set after it and
-                // stays visible.
+                // stays visible, unless the reload failed and its status says so.
                 LoadBookmarks();
-                lblStatus.Text = added == 0
-                    ? "No new bookmarks were imported (already present or empty file)."
-                    : $"Imported {added:N0} new bookmark(s).";
+                if (lblStatus.Text != LoadFailedStatus)
+                    lblStatus.Text = added == 0
+                        ? "No new bookmarks were imported (already present or empty file)."
+                        : $"Imported {added:N0} new bookmark(s).";
             }
             catch (Exception ex)
             {

@@ -694,6 +694,9 @@ public class SearchResultsForm : BaseForm
 
         if (hit == null)
         {
+            // Advancing the load id makes a load still running stale, so it cannot replace this
+            // prompt.
+            _documentLoadId++;
             SetViewerPlainText("Select a result below to view the judgement.");
             return;
         }
@@ -1306,7 +1309,8 @@ public class SearchResultsForm : BaseForm
 
         foreach (string sentence in sentences)
         {
-            paragraph.Append(sentence).Append(". ");
+            // The last sentence may keep its own full stop, and then gets no second one.
+            paragraph.Append(sentence).Append(sentence.EndsWith(".") ? " " : ". ");
             if (++count >= 4)
             {
                 output.Append("<p style=\"margin:0 0 10px 0;\">").Append(paragraph.ToString().Trim()).Append("</p>");

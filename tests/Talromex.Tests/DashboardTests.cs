@@ -70,6 +70,30 @@ public sealed class DashboardTests
     }
 
     [Fact]
+    public void ReturningToTheDashboardLeavesNoResizeHandlersOfRemovedRows()
+    {
+        using var dashboard = _app.Get<DashboardForm>();
+        dashboard.Show();
+        Application.DoEvents();
+        var click = typeof(DashboardForm).GetMethod("MenuItem_Click", BindingFlags.Instance | BindingFlags.NonPublic)!;
+        var menu = Ui.Control<FlowLayoutPanel>(dashboard, "menuFlow").Controls.Cast<Control>().ToList();
+        void Open(string entry) => click.Invoke(dashboard, new object[] { menu.Single(c => (string)c.Tag == entry), EventArgs.Empty });
+        var body = Ui.Control<Panel>(dashboard, "recentSearchesBody");
+        // Mono keeps each event's handlers in the control's Events list under this key.
+        var key = typeof(Control).GetField("SizeChangedEvent", BindingFlags.Static | BindingFlags.NonPublic)!.GetValue(null);
+        int Handlers() => ((System.ComponentModel.EventHandlerList)typeof(System.ComponentModel.Component)
+            .GetProperty("Events", BindingFlags.Instance | BindingFlags.NonPublic)!.GetValue(body)!)[key]?.GetInvocationList().Length ?? 0;
+
+        var before = Handlers();
+        Open("My Cases");
+        Open("Dashboard");
+        Open("Tasks");
+        Open("Dashboard");
+
+        Assert.Equal(before, Handlers());
+    }
+
+    [Fact]
     public void WithoutARegistrationTheSplashOpensRegistrationAndTheDemoKeyReachesTheDashboard()
     {
         _app.Get<IRegistrationRepository>().DeleteAll();
