@@ -1652,7 +1652,12 @@ namespace Talromex.Forms
                 c.BackColor = item.BackColor;
                 c.ForeColor = AppConstants.White;
                 if (c is Label lbl)
-                    lbl.Font = new Font(lbl.Font, selected ? FontStyle.Bold : FontStyle.Regular);
+                {
+                    // Each label owns its font, so the one it replaces is disposed.
+                    Font old = lbl.Font;
+                    lbl.Font = new Font(old, selected ? FontStyle.Bold : FontStyle.Regular);
+                    old.Dispose();
+                }
             }
         }
 
