@@ -113,21 +113,19 @@ namespace Talromex.Services
                             {
                                 try
                                 {
-                                    MySqlCommand mySqlCommand = new MySqlCommand(sql, connection);
                                     // Zero means no command timeout. A full read of the joined tables
                                     // can run for a long time.
-                                    mySqlCommand.CommandTimeout = 0;
-                                    using (MySqlCommand mySql = mySqlCommand)
+                                    using (var command = new MySqlCommand(sql, connection) { CommandTimeout = 0 })
                                     {
                                         if (since.HasValue)
-                                            mySql.Parameters.AddWithValue("@since", since.Value);
-                                        using (MySqlDataReader fetcher = mySql.ExecuteReader())
+                                            command.Parameters.AddWithValue("@since", since.Value);
+                                        using (MySqlDataReader reader = command.ExecuteReader())
                                         {
                                             // SELECT * over three joined tables returns clashing
                                             // column names such as judgement_id. The names are
                                             // qualified by base table so they can match the constant
                                             // field names.
-                                            var fieldNames = BuildUniqueFieldNames(fetcher);
+                                            var fieldNames = BuildUniqueFieldNames(reader);
                                             var caseIdOrdinal = Array.FindIndex(
                                                 fieldNames,
                                                 n => n.Equals(CaseIdField, StringComparison.OrdinalIgnoreCase));
@@ -135,7 +133,7 @@ namespace Talromex.Services
                                                 fieldNames,
                                                 n => n.Equals(ModifiedField, StringComparison.OrdinalIgnoreCase));
 
-                                            while (fetcher.Read())
+                                            while (reader.Read())
                                             {
                                                 // Cancelling throws before Commit and rolls the
                                                 // writer back, so the sync state below is not
@@ -145,25 +143,24 @@ namespace Talromex.Services
 
                                                 var doc = new Document();
                                                 string caseKey = string.Empty;
-                                                for (int i = 0; i < fetcher.FieldCount; i++)
+                                                for (int i = 0; i < reader.FieldCount; i++)
                                                 {
                                                     // A NULL column adds no field. A NULL case id
                                                     // therefore leaves caseKey empty and the row is
                                                     // appended.
-                                                    if (fetcher.IsDBNull(i))
+                                                    if (reader.IsDBNull(i))
                                                         continue;
 
-                                                    var raw = fetcher.GetValue(i);
-                                                    var text = BlobText.ToText(raw);
+                                                    var text = BlobText.ToText(reader.GetValue(i));
                                                     AddIndexedField(doc, fieldNames[i], text);
 
                                                     if (i == caseIdOrdinal)
                                                         caseKey = text;
                                                 }
 
-                                                if (modifiedOrdinal >= 0 && !fetcher.IsDBNull(modifiedOrdinal))
+                                                if (modifiedOrdinal >= 0 && !reader.IsDBNull(modifiedOrdinal))
                                                 {
-                                                    var modified = fetcher.GetDateTime(modifiedOrdinal);
+                                                    var modified = reader.GetDateTime(modifiedOrdinal);
                                                     if (modified > maxModified)
                                                         maxModified = modified;
                                                 }
@@ -310,28 +307,26 @@ namespace Talromex.Services
                         {
                             try
                             {
-                                MySqlCommand mySqlCommand = new MySqlCommand(sql, connection);
-                                mySqlCommand.CommandTimeout = 0;
-                                using (MySqlCommand mySql = mySqlCommand)
-                                using (MySqlDataReader fetcher = mySql.ExecuteReader())
+                                using (var command = new MySqlCommand(sql, connection) { CommandTimeout = 0 })
+                                using (MySqlDataReader reader = command.ExecuteReader())
                                 {
-                                    var fieldNames = BuildUniqueFieldNames(fetcher);
+                                    var fieldNames = BuildUniqueFieldNames(reader);
                                     int idOrdinal = Array.FindIndex(
                                         fieldNames,
                                         n => n.Equals(idField, StringComparison.OrdinalIgnoreCase));
 
-                                    while (fetcher.Read())
+                                    while (reader.Read())
                                     {
                                         cancellationToken.ThrowIfCancellationRequested();
 
                                         var doc = new Document();
                                         var idValue = string.Empty;
-                                        for (int i = 0; i < fetcher.FieldCount; i++)
+                                        for (int i = 0; i < reader.FieldCount; i++)
                                         {
-                                            if (fetcher.IsDBNull(i))
+                                            if (reader.IsDBNull(i))
                                                 continue;
 
-                                            var text = BlobText.ToText(fetcher.GetValue(i));
+                                            var text = BlobText.ToText(reader.GetValue(i));
                                             AddIndexedField(doc, fieldNames[i], text);
                                             if (i == idOrdinal)
                                                 idValue = text;
