@@ -1,6 +1,5 @@
 using System;
 using System.Threading;
-using Talromex.Services;
 
 namespace Talromex.Services
 {

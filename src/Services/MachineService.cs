@@ -1,4 +1,3 @@
-using Talromex.Services;
 using System;
 using System.Linq;
 using System.Management;

@@ -1,5 +1,4 @@
 using Talromex.Models;
-using Talromex.Services;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -17,7 +17,7 @@ namespace Talromex.Utilities
                 // keeps the Kind that Write stored.
                 return text.Length == 0 ||
                        !DateTime.TryParse(text, CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind, out var date)
-                    ? (DateTime?)null
+                    ? null
                     : date;
             }
             catch

@@ -38,7 +38,7 @@ public static class ValidationHelper
         {
             12 when digits.StartsWith("91") => digits.Substring(2),
             10 => digits,
-            _ => new string((mobile ?? string.Empty).Where(char.IsDigit).ToArray()),
+            _ => digits,
         };
     }
 }
