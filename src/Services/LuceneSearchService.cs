@@ -83,7 +83,7 @@ namespace Talromex.Services
             "tbljudgementtext.JudgementID"
         };
 
-        // Only indexes that will receive word I/U suggestions (minimum disk / scan surface)
+        // The fields whose terms spelling corrections are counted in.
         private static readonly string[] SpellFields = {
             "tbljudgementtext.JudgementText",
             "tbljudgementtext.HeadNote",
@@ -94,7 +94,7 @@ namespace Talromex.Services
             "tblcase.advocate_appered"
         };
 
-        // All metadata text fields get hits as the user types (no keyword.term empty fallback)
+        // Analysed fields whose words are offered as the user types.
         private static readonly string[] SuggestWordFields = {
             "tblcase.case_topic",
             "tblcase.applicant_name",
@@ -105,7 +105,7 @@ namespace Talromex.Services
             "tbljudgementtext.HeadNote"
         };
 
-        // Raw keyword siblings give capitalized/full names when user typed lowercase words
+        // Raw fields offer whole names with their stored capitals, even for a lower-case prefix.
         private static readonly string[] SuggestRawFields = {
             "tblcase.case_topic_raw",
             "tblcase.applicant_name_raw",
@@ -826,6 +826,9 @@ namespace Talromex.Services
             return total;
         }
 
+        /// <summary>The letters that spelling candidates are built from.</summary>
+        private const string Alphabet = "abcdefghijklmnopqrstuvwxyz";
+
         private static IEnumerable<string> Edits1(string word)
         {
             var seen = new HashSet<string>(StringComparer.Ordinal);
@@ -838,13 +841,11 @@ namespace Talromex.Services
                     seen.Add(word.Substring(0, i) + word[i + 1] + word[i] + word.Substring(i + 2));
                 if (i < word.Length)
                 {
-                    const string alphabet = "abcdefghijklmnopqrstuvwxyz";
-                    for (var k = 0; k < alphabet.Length; k++)
-                        seen.Add(word.Substring(0, i) + alphabet[k] + word.Substring(i + 1));
+                    for (var k = 0; k < Alphabet.Length; k++)
+                        seen.Add(word.Substring(0, i) + Alphabet[k] + word.Substring(i + 1));
                 }
-                const string insertAlphabet = "abcdefghijklmnopqrstuvwxyz";
-                for (var k = 0; k < insertAlphabet.Length; k++)
-                    seen.Add(word.Substring(0, i) + insertAlphabet[k] + word.Substring(i));
+                for (var k = 0; k < Alphabet.Length; k++)
+                    seen.Add(word.Substring(0, i) + Alphabet[k] + word.Substring(i));
             }
 
             // Replacing a letter with itself regenerates the word, so it is removed here.
