@@ -34,7 +34,7 @@ public sealed class InvoiceItem
     public bool IsPaid => string.Equals(Status, "Paid", StringComparison.OrdinalIgnoreCase) || Balance <= 0;
 
     /// <summary>
-    /// Only dates are compared against the local Today, so a task due today is not yet overdue.
+    /// Only dates are compared against the local Today, so an invoice due today is not yet overdue.
     /// Paid or cancelled invoices are never overdue.
     /// </summary>
     public bool IsOverdue => DueDate is { } due && due.Date < DateTime.Today && !IsPaid && !IsCancelled;

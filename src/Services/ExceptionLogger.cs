@@ -5,8 +5,8 @@ using Talromex.Repositories;
 namespace Talromex.Services;
 
 /// <summary>
-/// Primary log sink is the <c>tblexception_log</c> table; a per-day file under
-/// <c>{AppDir}\Logs\</c> is a best-effort append so a DB-write failure does not
+/// Primary log sink is the <c>tbl_exception_log</c> table; a per-day file under
+/// <c>Logs</c> beside the program is a best-effort append so a DB-write failure does not
 /// lose the message (or vice versa). Neither write ever throws.
 /// </summary>
 public sealed class ExceptionLogger : IExceptionLogger
