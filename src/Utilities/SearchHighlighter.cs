@@ -183,16 +183,16 @@ internal static partial class SearchHighlighter
         var i = 0;
         while (i < text.Length && x < bounds.Right)
         {
-            var flag = marks[i];
+            var marked = marks[i];
             var end = i + 1;
-            while (end < text.Length && marks[end] == flag) end++;
+            while (end < text.Length && marks[end] == marked) end++;
 
             var segment = text.Substring(i, end - i);
             var size = TextRenderer.MeasureText(g, segment, font, new Size(int.MaxValue, bounds.Height),
                 TextFormatFlags.NoPrefix | TextFormatFlags.SingleLine | TextFormatFlags.VerticalCenter | TextFormatFlags.PreserveGraphicsClipping | TextFormatFlags.NoPadding);
             var rect = new Rectangle(x, bounds.Y, Math.Min(size.Width, bounds.Right - x), bounds.Height);
 
-            if (flag)
+            if (marked)
             {
                 using var brush = new SolidBrush(Yellow);
                 g.FillRectangle(brush, rect);
