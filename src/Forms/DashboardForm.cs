@@ -214,7 +214,7 @@ namespace Talromex.Forms
                     {
                         LoadCaseStatus();
                         PopulateRecentJudgments();
-                        PopulateRecentSearches();
+                        PopulateRecentlyOpened();
                         PopulateLongNotes();
                     }
                     catch (Exception ex)
@@ -449,12 +449,12 @@ namespace Talromex.Forms
 
         private void PopulateLongNotes()
         {
-            if (scheduleBody == null) return;
+            if (longNotesBody == null) return;
 
             // The loading row carries LongNoteTag, so ClearLongNoteRows removes it along with any
             // older rows. The body is not cleared first, so earlier rows stay visible until the
             // results arrive.
-            AddLongNoteRow(scheduleBody, "Loading latest law points…", string.Empty);
+            AddLongNoteRow(longNotesBody, "Loading latest law points…", string.Empty);
 
             Task
                 .Run(() =>
@@ -471,21 +471,21 @@ namespace Talromex.Forms
                 })
                 .ContinueWith(t =>
                 {
-                    if (scheduleBody == null || scheduleBody.IsDisposed) return;
+                    if (longNotesBody == null || longNotesBody.IsDisposed) return;
                     // Only tagged rows are removed, so other controls in the body are left alone.
-                    ClearLongNoteRows(scheduleBody);
+                    ClearLongNoteRows(longNotesBody);
 
                     IReadOnlyList<CaseLongNote> notes = t.Result;
                     // null means the query threw, which is different from an empty result with
                     // Count 0.
                     if (notes == null)
                     {
-                        AddLongNoteRow(scheduleBody, "Unable to load law points. Could not reach the server.", string.Empty);
+                        AddLongNoteRow(longNotesBody, "Unable to load law points. Could not reach the server.", string.Empty);
                         return;
                     }
                     if (notes.Count == 0)
                     {
-                        AddLongNoteRow(scheduleBody, "No law points available.", string.Empty);
+                        AddLongNoteRow(longNotesBody, "No law points available.", string.Empty);
                         return;
                     }
 
@@ -493,11 +493,11 @@ namespace Talromex.Forms
                     // end.
                     foreach (CaseLongNote n in notes.OrderByDescending(n => n.Date ?? DateTime.MinValue))
                     {
-                        Panel row = AddLongNoteRow(scheduleBody, n.Note, n.Date?.ToString("dd-MM-yyyy") ?? string.Empty);
+                        Panel row = AddLongNoteRow(longNotesBody, n.Note, n.Date?.ToString("dd-MM-yyyy") ?? string.Empty);
                         WireLongNoteClick(row, n);
                     }
                     // After a refill the list scrolls back to the top.
-                    scheduleBody.AutoScrollPosition = new Point(0, 0);
+                    longNotesBody.AutoScrollPosition = new Point(0, 0);
                 },
                 TaskScheduler.FromCurrentSynchronizationContext());
         }
@@ -689,40 +689,40 @@ namespace Talromex.Forms
         }
 
         /// <summary>Re-reads the register and repopulates the Recently Opened card.</summary>
-        private void RefreshRecentSearchesCard()
+        private void RefreshRecentlyOpenedCard()
         {
-            if (recentSearchesBody == null || recentSearchesBody.IsDisposed) return;
+            if (recentlyOpenedBody == null || recentlyOpenedBody.IsDisposed) return;
 
-            recentSearchesBody.SuspendLayout();
+            recentlyOpenedBody.SuspendLayout();
             // Going backwards keeps RemoveAt from shifting the remaining indexes. SuspendLayout
             // and ResumeLayout make the removals cost a single layout pass.
-            for (int i = recentSearchesBody.Controls.Count - 1; i >= 0; i--)
+            for (int i = recentlyOpenedBody.Controls.Count - 1; i >= 0; i--)
             {
-                Control control = recentSearchesBody.Controls[i];
-                recentSearchesBody.Controls.RemoveAt(i);
+                Control control = recentlyOpenedBody.Controls[i];
+                recentlyOpenedBody.Controls.RemoveAt(i);
                 control.Dispose();
             }
-            recentSearchesBody.ResumeLayout();
+            recentlyOpenedBody.ResumeLayout();
 
-            PopulateRecentSearches();
+            PopulateRecentlyOpened();
         }
 
         /// <summary>
         /// Fills the Recently Opened card from the recent-judgments register — only
         /// judgements actually opened.
         /// </summary>
-        private void PopulateRecentSearches()
+        private void PopulateRecentlyOpened()
         {
-            if (recentSearchesBody == null) return;
+            if (recentlyOpenedBody == null) return;
             try
             {
-                // The card shows at most five entries; ShowAllRecentSearches shows the whole
+                // The card shows at most five entries; ShowAllRecentlyOpened shows the whole
                 // register.
                 IReadOnlyList<RecentJudgment> recent = _recentJudgments.GetRecent(5);
                 // The hint row is not wired, so clicking it does nothing.
                 if (recent.Count == 0)
                 {
-                    AddJudgmentRow(recentSearchesBody,
+                    AddJudgmentRow(recentlyOpenedBody,
                         "No recently opened judgements yet.",
                         "Open a judgement to see it here.",
                         string.Empty);
@@ -731,11 +731,11 @@ namespace Talromex.Forms
 
                 foreach (RecentJudgment item in recent)
                 {
-                    var row = AddJudgmentRow(recentSearchesBody,
+                    var row = AddJudgmentRow(recentlyOpenedBody,
                         string.IsNullOrWhiteSpace(item.Title) ? "Judgement" : item.Title,
                         item.Subtitle,
                         FormatOpenedAt(item.OpenedAt));
-                    WireRecentSearchClick(row, item);
+                    WireRecentlyOpenedClick(row, item);
                 }
             }
             catch (Exception ex)
@@ -753,15 +753,15 @@ namespace Talromex.Forms
             return when.ToString("dd-MM-yyyy");
         }
 
-        private void WireRecentSearchClick(Control control, RecentJudgment item)
+        private void WireRecentlyOpenedClick(Control control, RecentJudgment item)
         {
             control.Cursor = Cursors.Hand;
-            control.Click += (_, __) => OpenRecentSearch(item);
+            control.Click += (_, __) => OpenRecentlyOpened(item);
             foreach (Control child in control.Controls)
-                WireRecentSearchClick(child, item);
+                WireRecentlyOpenedClick(child, item);
         }
 
-        private void OpenRecentSearch(RecentJudgment item)
+        private void OpenRecentlyOpened(RecentJudgment item)
         {
             try
             {
@@ -790,7 +790,7 @@ namespace Talromex.Forms
         /// Opens the full recents register in a popup. Clicking a judgement opens it in
         /// the judgement viewer and closes the popup; "Clear All" empties the register.
         /// </summary>
-        private void ShowAllRecentSearches()
+        private void ShowAllRecentlyOpened()
         {
             // int.MaxValue removes the limit, so the popup lists the whole register.
             IReadOnlyList<RecentJudgment> recent = _recentJudgments.GetRecent(int.MaxValue);
@@ -844,7 +844,7 @@ namespace Talromex.Forms
                 {
                     // The dashboard card is rebuilt so it shows the empty hint.
                     _recentJudgments.Clear();
-                    RefreshRecentSearchesCard();
+                    RefreshRecentlyOpenedCard();
                 }
                 catch (Exception ex)
                 {
@@ -881,8 +881,7 @@ namespace Talromex.Forms
                         string.IsNullOrWhiteSpace(item.Title) ? "Judgement" : item.Title,
                         item.Subtitle,
                         FormatOpenedAt(item.OpenedAt));
-                    RecentJudgment captured = item;
-                    WireRecentSearchClick(row, captured, dlg);
+                    WireRecentlyOpenedClick(row, item, dlg);
                 }
             }
 
@@ -895,13 +894,13 @@ namespace Talromex.Forms
             dlg.ShowDialog(this);
         }
 
-        private void WireRecentSearchClick(Control control, RecentJudgment item, Form popup)
+        private void WireRecentlyOpenedClick(Control control, RecentJudgment item, Form popup)
         {
             control.Cursor = Cursors.Hand;
             // The popup is closed before the judgement is opened.
-            control.Click += (_, __) => { popup.Close(); OpenRecentSearch(item); };
+            control.Click += (_, __) => { popup.Close(); OpenRecentlyOpened(item); };
             foreach (Control child in control.Controls)
-                WireRecentSearchClick(child, item, popup);
+                WireRecentlyOpenedClick(child, item, popup);
         }
 
         /// <summary>
@@ -1156,7 +1155,7 @@ namespace Talromex.Forms
                 // The "View All" link on this card carries its title as the tag and opens the
                 // popup, not an embedded screen.
                 case "Recently Opened Judgments":
-                    ShowAllRecentSearches();
+                    ShowAllRecentlyOpened();
                     break;
                 case "Bookmarks":
                 case "Bookmarked Judgments":
@@ -1577,7 +1576,7 @@ namespace Talromex.Forms
                 dashboardLayout.Visible = true;
                 // The recent-judgments register may have changed while the child was open, so the
                 // card is rebuilt.
-                RefreshRecentSearchesCard();
+                RefreshRecentlyOpenedCard();
             }
         }
 
@@ -1606,7 +1605,7 @@ namespace Talromex.Forms
             // Shown again after the embedded child is closed.
             dashboardLayout.Visible = true;
             LoadCaseStatus();
-            RefreshRecentSearchesCard();
+            RefreshRecentlyOpenedCard();
         }
 
         private void SelectMenuItemByName(string name)
@@ -1912,7 +1911,7 @@ namespace Talromex.Forms
                 ForeColor = AppConstants.White,
                 TextAlign = ContentAlignment.MiddleCenter
             };
-            Label txtLabel = new Label
+            Label textLabel = new Label
             {
                 Text = text,
                 Dock = DockStyle.Fill,
@@ -1921,7 +1920,7 @@ namespace Talromex.Forms
                 TextAlign = ContentAlignment.MiddleLeft
             };
 
-            item.Controls.Add(txtLabel);
+            item.Controls.Add(textLabel);
             item.Controls.Add(iconLabel);
 
             // Recorded so the hover handlers leave the initially selected item alone.
@@ -1938,7 +1937,7 @@ namespace Talromex.Forms
             item.Tag = text;
             // The tag and the handlers go on the panel and both labels, because a click on a label
             // does not reach the panel.
-            foreach (var c in new Control[] { item, iconLabel, txtLabel })
+            foreach (var c in new Control[] { item, iconLabel, textLabel })
             {
                 c.Tag = text;
                 Attach(c);
@@ -1961,12 +1960,12 @@ namespace Talromex.Forms
             };
 
             // Bottom divider
-            Panel divider = panel;
+            Panel bar = panel;
             // The bar panel itself draws a 1 px line along its bottom row.
-            divider.Paint += (s, e) =>
+            bar.Paint += (s, e) =>
             {
                 using var pen = new Pen(AppConstants.CardBorder);
-                e.Graphics.DrawLine(pen, 0, divider.Height - 1, divider.Width, divider.Height - 1);
+                e.Graphics.DrawLine(pen, 0, bar.Height - 1, bar.Width, bar.Height - 1);
             };
 
             FlowLayoutPanel rightGroup = new FlowLayoutPanel
@@ -2032,8 +2031,8 @@ namespace Talromex.Forms
 
             // Re-placed on every resize with its right edge 16 px inside the bar, so the starting
             // Location above is replaced at the first resize.
-            divider.Resize += (s, e) => rightGroup.Location =
-                new Point(divider.Width - rightGroup.Width - 16, 12);
+            bar.Resize += (s, e) => rightGroup.Location =
+                new Point(bar.Width - rightGroup.Width - 16, 12);
 
             panel.Controls.Add(rightGroup);
         }
@@ -2129,9 +2128,9 @@ namespace Talromex.Forms
         private void BuildDashboardCards(TableLayoutPanel grid)
         {
             // ---------- Left: Latest Law Points (tall) ----------
-            Panel schedule = MakeCard("Latest Law Points", string.Empty, out Panel scheduleBody);
+            Panel lawPoints = MakeCard("Latest Law Points", string.Empty, out Panel lawPointsBody);
 
-            FlowLayoutPanel scheduleList = new FlowLayoutPanel
+            FlowLayoutPanel lawPointsList = new FlowLayoutPanel
             {
                 Dock = DockStyle.Fill,
                 FlowDirection = FlowDirection.TopDown,
@@ -2143,9 +2142,9 @@ namespace Talromex.Forms
             // The out variable is the card body, which also holds the View All link. This
             // assignment points the field at the inner list, which is where law-point rows are
             // added and cleared.
-            this.scheduleBody = scheduleList;
+            longNotesBody = lawPointsList;
 
-            Label scheduleViewAll = new Label
+            Label lawPointsViewAll = new Label
             {
                 Text = "View All Cases",
                 Dock = DockStyle.Bottom,
@@ -2156,14 +2155,14 @@ namespace Talromex.Forms
                 Cursor = Cursors.Hand,
                 Tag = "My Cases"
             };
-            scheduleViewAll.Click += FeatureClick;
+            lawPointsViewAll.Click += FeatureClick;
 
-            scheduleBody.Controls.Add(scheduleViewAll);
-            scheduleBody.Controls.Add(scheduleList);
+            lawPointsBody.Controls.Add(lawPointsViewAll);
+            lawPointsBody.Controls.Add(lawPointsList);
 
             // Column 0 holds the law points across both rows.
-            grid.Controls.Add(schedule, 0, 0);
-            grid.SetRowSpan(schedule, 2);
+            grid.Controls.Add(lawPoints, 0, 0);
+            grid.SetRowSpan(lawPoints, 2);
 
             // ---------- Middle-top: Case Status Overview ----------
             Panel caseStatus = MakeCard("Case Status Overview", string.Empty, out Panel statusBody);
@@ -2259,9 +2258,9 @@ namespace Talromex.Forms
             grid.SetRowSpan(recentJudgments, 2);
 
             // ---------- Middle-bottom: Recently Opened Judgments ----------
-            Panel recentSearch = MakeCard("Recently Opened Judgments", "View All", out Panel searchBody);
+            Panel recentlyOpened = MakeCard("Recently Opened Judgments", "View All", out Panel recentlyOpenedCardBody);
 
-            FlowLayoutPanel searchList = new FlowLayoutPanel
+            FlowLayoutPanel recentlyOpenedList = new FlowLayoutPanel
             {
                 Dock = DockStyle.Fill,
                 FlowDirection = FlowDirection.TopDown,
@@ -2271,11 +2270,11 @@ namespace Talromex.Forms
                 Padding = new Padding(0)
             };
             // A FlowLayoutPanel, so rows appear in the order they are added.
-            recentSearchesBody = searchList;
+            recentlyOpenedBody = recentlyOpenedList;
 
-            searchBody.Controls.Add(searchList);
+            recentlyOpenedCardBody.Controls.Add(recentlyOpenedList);
 
-            grid.Controls.Add(recentSearch, 1, 1);
+            grid.Controls.Add(recentlyOpened, 1, 1);
         }
 
         // ---------------------------------------------------------------
@@ -2781,8 +2780,8 @@ namespace Talromex.Forms
         private TableLayoutPanel dashboardLayout = null;
         private Panel donutPanel = null;
         private Panel recentJudgmentsBody = null;   // judgements body
-        private Panel scheduleBody = null;          // law points body
-        private Panel recentSearchesBody = null;    // recently opened judgements body
+        private Panel longNotesBody = null;         // law points body
+        private Panel recentlyOpenedBody = null;    // recently opened judgements body
 
         private Label lblStatTotalCases = null;
         private Label lblStatTodayHearings = null;

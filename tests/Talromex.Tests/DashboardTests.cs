@@ -78,7 +78,7 @@ public sealed class DashboardTests
         var click = typeof(DashboardForm).GetMethod("MenuItem_Click", BindingFlags.Instance | BindingFlags.NonPublic)!;
         var menu = Ui.Control<FlowLayoutPanel>(dashboard, "menuFlow").Controls.Cast<Control>().ToList();
         void Open(string entry) => click.Invoke(dashboard, new object[] { menu.Single(c => (string)c.Tag == entry), EventArgs.Empty });
-        var body = Ui.Control<Panel>(dashboard, "recentSearchesBody");
+        var body = Ui.Control<Panel>(dashboard, "recentlyOpenedBody");
         // Mono keeps each event's handlers in the control's Events list under this key.
         var key = typeof(Control).GetField("SizeChangedEvent", BindingFlags.Static | BindingFlags.NonPublic)!.GetValue(null);
         int Handlers() => ((System.ComponentModel.EventHandlerList)typeof(System.ComponentModel.Component)
