@@ -2,8 +2,8 @@ using System;
 using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
-using Talromex.Forms;
 using Talromex.Services;
+using Talromex.Utilities;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace Talromex.Forms;
@@ -32,7 +32,7 @@ public class SplashForm : BaseForm
         _licenseService = licenseService;
         _logger = logger;
         InitializeComponent();
-        Talromex.Utilities.UiTheme.ApplyFormStyle(this);
+        UiTheme.ApplyFormStyle(this);
     }
 
     private void SplashForm_Load(object sender, EventArgs e)
@@ -140,7 +140,7 @@ public class SplashForm : BaseForm
         // 
         // panelMain
         // 
-        panelMain.BackColor = Color.FromArgb(15, 42, 87);
+        panelMain.BackColor = AppConstants.DarkBlue;
         panelMain.Controls.Add(lblStatus);
         panelMain.Controls.Add(progressTrack);
         panelMain.Controls.Add(lblSubtitle);
@@ -179,7 +179,7 @@ public class SplashForm : BaseForm
         // 
         progressBar.BackColor = Color.FromArgb(30, 65, 115);
         progressBar.Dock = DockStyle.Fill;
-        progressBar.ForeColor = Color.FromArgb(212, 175, 55);
+        progressBar.ForeColor = AppConstants.Gold;
         progressBar.Location = new Point(0, 0);
         progressBar.MarqueeAnimationSpeed = 40;
         progressBar.Name = "progressBar";
@@ -204,7 +204,7 @@ public class SplashForm : BaseForm
         // 
         lblTitle.Dock = DockStyle.Top;
         lblTitle.Font = new Font("Segoe UI", 36f, FontStyle.Bold);
-        lblTitle.ForeColor = Color.FromArgb(212, 175, 55);
+        lblTitle.ForeColor = AppConstants.Gold;
         lblTitle.Location = new Point(46, 51);
         lblTitle.Name = "lblTitle";
         lblTitle.Size = new Size(424, 77);
