@@ -15,7 +15,7 @@ namespace Talromex.Forms
         private readonly ILuceneSearchService _searchService;
         private readonly IExceptionLogger _logger;
         private Timer _searchDebounce;
-        private bool _suppressAuto;
+        private bool _suppressLiveSearch;
 
         public event Action<CitationRecord> OpenJudgementRequested;
 
@@ -103,7 +103,7 @@ namespace Talromex.Forms
             // Stop then Start restarts the 350 ms interval on every keystroke, so a search runs
             // only once typing pauses. The timer is null when the index was missing at load,
             // because live search is never set up then.
-            if (_suppressAuto || _searchDebounce == null) return;
+            if (_suppressLiveSearch || _searchDebounce == null) return;
             _searchDebounce.Stop();
             _searchDebounce.Start();
         }
@@ -174,7 +174,7 @@ namespace Talromex.Forms
         {
             // While set, the four Clear calls below don't restart the debounce timer, so clearing
             // runs no filtered search; the recent list is loaded directly instead.
-            _suppressAuto = true;
+            _suppressLiveSearch = true;
             _searchDebounce?.Stop();
 
             txtJournal.Clear();
@@ -182,7 +182,7 @@ namespace Talromex.Forms
             txtVolume.Clear();
             txtPage.Clear();
 
-            _suppressAuto = false;
+            _suppressLiveSearch = false;
 
             try
             {

@@ -660,10 +660,10 @@ namespace Talromex.Forms
             // Petitioner and Respondent must not be null, because Trim is called on them directly.
             // "A" and "B" give "A vs. B". If only one side is filled, that side is returned alone.
             // If both are blank, the title is an empty string.
-            var pet = c.Petitioner.Trim();
-            var res = c.Respondent.Trim();
-            if (pet.Length > 0 && res.Length > 0) return pet + " vs. " + res;
-            return pet.Length > 0 ? pet : res;
+            var petitioner = c.Petitioner.Trim();
+            var respondent = c.Respondent.Trim();
+            if (petitioner.Length > 0 && respondent.Length > 0) return petitioner + " vs. " + respondent;
+            return petitioner.Length > 0 ? petitioner : respondent;
         }
 
         private static string DashIfEmpty(string value) => string.IsNullOrWhiteSpace(value) ? "-" : value;

@@ -130,13 +130,13 @@ namespace Talromex.Forms
                 // the controls below can be touched.
                 var result = await Task.Run(() =>
                 {
-                    var p = _searchService.GetPrefixSuggestions(term, 10);
+                    var suggestions = _searchService.GetPrefixSuggestions(term, 10);
                     // Only worth asking for a spell correction when there's no prefix candidate at all.
-                    string c = p.Count == 0 ? _searchService.SuggestCorrection(term) : null;
-                    return (p, c);
+                    string spelling = suggestions.Count == 0 ? _searchService.SuggestCorrection(term) : null;
+                    return (suggestions, spelling);
                 });
-                prefixes = result.p;
-                correction = result.c;
+                prefixes = result.suggestions;
+                correction = result.spelling;
             }
             catch (Exception ex)
             {
