@@ -67,7 +67,6 @@ namespace Talromex.Forms
         private Label lblStatus;
 
         public ClientsForm(IExceptionLogger logger, ClientStore clientStore, CaseStore caseStore)
-            : base()
         {
             this._logger = logger;
             this._clientStore = clientStore;
